@@ -1,0 +1,8 @@
+namespace DeliveryMobile
+{
+	public enum BarCodeTypeEnum
+	{
+		Code128,
+		QR
+	}
+}

@@ -1,0 +1,13 @@
+namespace DeliveryMobile
+{
+	public static class MessType
+	{
+		public const string Error = "Error";
+
+		public const string ErrorIiko = "ErrorIiko";
+
+		public const string Info = "Info";
+
+		public const string Warning = "Warning";
+	}
+}

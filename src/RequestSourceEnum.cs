@@ -1,0 +1,9 @@
+namespace DeliveryMobile
+{
+	public enum RequestSourceEnum
+	{
+		Basket,
+		OrderCheckout,
+		OrderSend
+	}
+}

@@ -1,0 +1,13 @@
+namespace DeliveryMobile
+{
+	public enum TabBarTypeEnum
+	{
+		Loyality,
+		Basket,
+		Menu,
+		Profile,
+		Search,
+		About,
+		AboutWeb
+	}
+}
