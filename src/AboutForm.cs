@@ -723,7 +723,7 @@ namespace DeliveryMobile
 
 				bool paymentTypeVisible = false;
 				// The card-payment row needs the agreement URL. A bank review build always shows
-				// it; otherwise it is shown only when the pay type is not Emall and a stored
+				// it; otherwise it is shown only when a stored
 				// payment type has a code that, in upper case, equals OnlinePayTypeCode.
 				if (configExternal.OnlinePayAgreementUrl.IsNotNull())
 				{
@@ -731,7 +731,7 @@ namespace DeliveryMobile
 					{
 						paymentTypeVisible = true;
 					}
-					else if (configExternal.OnlinePayType != OnlinePayTypeEnum.Emall)
+					else
 					{
 						List<PaymentType> paymentTypeList = DatabaseHelper.GetPaymentTypeList();
 						paymentTypeVisible = (paymentTypeList != null) && paymentTypeList.FindIndex(x => x.Code.ToUpper() == configExternal.OnlinePayTypeCode) >= 0;

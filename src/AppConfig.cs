@@ -8,6 +8,7 @@ namespace DeliveryMobile
     public static class AppConfig
     {
         public const string ApplicationName = "Delivery Mobile";
+        public static string ApplicationTitle { get { return ApplicationName; } }
         public const string PackageName = "com.melvanor.deliverymobile";
         /// <summary>
         /// Literal placeholder text. Whatever reads this gets the string exactly as written here,

@@ -153,7 +153,7 @@ namespace DeliveryMobile
 
                 AppSettings.CardOnlineBankLast = AppConfig.External.OnlinePayType;
             }
-            if (UtilShared.IsNotNull(recurrentToken) && AppSettings.CardOnlineBankLast == CardBank.None)
+            if (UtilShared.IsNotNull(recurrentToken) && AppSettings.CardOnlineBankLast == OnlinePayType.None)
             {
                 AppSettings.CardOnlineBankLast = AppConfig.External.OnlinePayType;
             }

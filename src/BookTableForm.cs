@@ -39,6 +39,50 @@ namespace DeliveryMobile
 
         CancellationTokenSource tokenBookTable;
 
+        protected override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+            SetContentView(Resource.Layout.BookTableForm);
+            Util.UtilContext = this;
+            self = this;
+
+            lblTitle = FindViewById<TextView>(Resource.Id.lblTitle);
+            btnClose = FindViewById<ImageButton>(Resource.Id.btnClose);
+            svMain = FindViewById<ScrollView>(Resource.Id.svMain);
+            eName = FindViewById<EditText>(Resource.Id.eName);
+            lblPhonePrefix = FindViewById<TextView>(Resource.Id.lblPhonePrefix);
+            ePhone = FindViewById<EditText>(Resource.Id.ePhone);
+            lblTerminalCaption = FindViewById<TextView>(Resource.Id.lblTerminalCaption);
+            btnTerminal = FindViewById<RelativeLayout>(Resource.Id.btnTerminal);
+            lblTerminalName = FindViewById<TextView>(Resource.Id.lblTerminalName);
+            lblTerminalDetail = FindViewById<TextView>(Resource.Id.lblTerminalDetail);
+            imgTerminalSelect = FindViewById<ImageView>(Resource.Id.imgTerminalSelect);
+            lblDateTimeCaption = FindViewById<TextView>(Resource.Id.lblDateTimeCaption);
+            btnDate = FindViewById<Button>(Resource.Id.btnDate);
+            btnTime = FindViewById<Button>(Resource.Id.btnTime);
+            lblPersonCaption = FindViewById<TextView>(Resource.Id.lblPersonCaption);
+            btnMinus = FindViewById<Button>(Resource.Id.btnMinus);
+            lblPerson = FindViewById<TextView>(Resource.Id.lblPerson);
+            btnPlus = FindViewById<Button>(Resource.Id.btnPlus);
+            lblTableCaption = FindViewById<TextView>(Resource.Id.lblTableCaption);
+            eTable = FindViewById<EditText>(Resource.Id.eTable);
+            lblCommentCaption = FindViewById<TextView>(Resource.Id.lblCommentCaption);
+            eComment = FindViewById<EditText>(Resource.Id.eComment);
+            btnBook = FindViewById<Button>(Resource.Id.btnBook);
+            vBusy = FindViewById<RelativeLayout>(Resource.Id.vBusy);
+            pbBusy = FindViewById<ImageView>(Resource.Id.pbBusy);
+
+            btnClose.Click += (s, e) => CloseForm();
+            btnTerminal.Click += (s, e) => StartActivityForResult(new Intent(this, typeof(TerminalListForm)).PutExtra("paramCaption", AppLocalization.BookTableForm.lblTerminalCaption), REQUEST_CODE_TERMINALLISTFORM);
+            btnDate.Click += btnDate_Click;
+            btnTime.Click += btnTime_Click;
+            btnMinus.Click += btnMinus_Click;
+            btnPlus.Click += btnPlus_Click;
+            btnBook.Click += btnBook_Click;
+
+            OnCreateView();
+        }
+
         void btnDate_Click(object sender, EventArgs e)
         {
             var tran = FragmentManager.BeginTransaction();

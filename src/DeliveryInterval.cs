@@ -13,5 +13,10 @@ namespace DeliveryMobile
 
         [JsonProperty("value")]
         public string Value { get; set; }
+
+        public string GetIntervalText()
+        {
+            return Value;
+        }
     }
 }

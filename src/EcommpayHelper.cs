@@ -148,7 +148,7 @@ namespace DeliveryMobile
             }
             // A payment that already used a saved card still records the bank type, if none has
             // been stored yet.
-            if (UtilShared.IsNotNull(recurringId) && AppSettings.CardOnlineBankLast == CardOnlineBankType.None)
+            if (UtilShared.IsNotNull(recurringId) && AppSettings.CardOnlineBankLast == OnlinePayType.None)
             {
                 AppSettings.CardOnlineBankLast = AppConfig.External.OnlinePayType;
             }

@@ -167,7 +167,7 @@ namespace DeliveryMobile
             }
             // Paying with an already saved card still records which provider it belongs to if none
             // is recorded yet.
-            if (UtilShared.IsNotNull(cardToken) && AppSettings.CardOnlineBankLast == CardBank.None)
+            if (UtilShared.IsNotNull(cardToken) && AppSettings.CardOnlineBankLast == OnlinePayType.None)
             {
                 AppSettings.CardOnlineBankLast = AppConfig.External.OnlinePayType;
             }

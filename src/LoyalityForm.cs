@@ -16,7 +16,7 @@ using Android.Graphics;
 using ZXing.Mobile;
 using ZXing;
 using Newtonsoft.Json;
-using static ApiDeliveryWorker.Bonus;
+using static DeliveryMobile.ApiDeliveryWorker.Bonus;
 namespace DeliveryMobile
 {
 	[Activity(Label = "Домой", ScreenOrientation = Android.Content.PM.ScreenOrientation.Portrait)]

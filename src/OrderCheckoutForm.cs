@@ -1797,7 +1797,7 @@ namespace DeliveryMobile
             var basketList = DatabaseHelper.GetBasketList();
             foreach (var basket in basketList)
             {
-                if (basket.ItemType == BasketTypeEnum.Nomenclature)
+                if (basket.ItemType == BasketItemType.Product)
                 {
                     // Unit price is derived from the stored line total, so a line with Count 0
                     // would divide by zero. Example: Sum 3000 at Count 2 gives 1500 per unit, so

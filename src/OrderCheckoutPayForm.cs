@@ -13,7 +13,6 @@ using Android.Graphics;
 using Android.Database;
 using Newtonsoft.Json;
 using System.IO;
-using ApiDeliveryWorker.Modifiers;
 using Java.IO;
 using Square.Picasso;
 using File = System.IO.File;
@@ -996,7 +995,7 @@ namespace DeliveryMobile
 				{
 					organization = DatabaseHelper.GetOrganization();
 				}
-				string configOrganizationId = organization.Id;
+				string configOrganizationId = organization.Id.ToString();
 				string localFileName = DatabaseHelper.GetPhotoFileName("paymentCashPromoImageUrl", configOrganizationId, 0);
 				LoadImage(imgPromo, localFileName);
 			}
@@ -1091,7 +1090,7 @@ namespace DeliveryMobile
 				{
 					organization = DatabaseHelper.GetOrganization();
 				}
-				string configOrganizationId = organization.Id;
+				string configOrganizationId = organization.Id.ToString();
 				string localFileName = DatabaseHelper.GetPhotoFileName("paymentCardOnlinePromoImageUrl", configOrganizationId, 0);
 				LoadImage(imgPromo, localFileName);
 			}
@@ -1133,7 +1132,7 @@ namespace DeliveryMobile
 				{
 					organization = DatabaseHelper.GetOrganization();
 				}
-				string configOrganizationId = organization.Id;
+				string configOrganizationId = organization.Id.ToString();
 				string localFileName = DatabaseHelper.GetPhotoFileName("paymentCardOnlinePromoImageUrl", configOrganizationId, 0);
 				LoadImage(imgPromo, localFileName);
 			}
@@ -1172,7 +1171,7 @@ namespace DeliveryMobile
 				{
 					organization = DatabaseHelper.GetOrganization();
 				}
-				string configOrganizationId = organization.Id;
+				string configOrganizationId = organization.Id.ToString();
 				string localFileName = DatabaseHelper.GetPhotoFileName("paymentCardOnlinePromoImageUrl", configOrganizationId, 0);
 				LoadImage(imgPromo, localFileName);
 			}
@@ -1212,7 +1211,7 @@ namespace DeliveryMobile
 				{
 					organization = DatabaseHelper.GetOrganization();
 				}
-				string configOrganizationId = organization.Id;
+				string configOrganizationId = organization.Id.ToString();
 				string localFileName = DatabaseHelper.GetPhotoFileName("paymentCardCourierPromoImageUrl", configOrganizationId, 0);
 				LoadImage(imgPromo, localFileName);
 			}

@@ -3,6 +3,7 @@ namespace DeliveryMobile
 	public enum OrderStatusCode
 	{
 		Undefined = -1,
+		None = Undefined,
 		NotSent = 0,
 		NotAccepted = 1,
 		New = 2,

@@ -8,7 +8,7 @@ using System.Threading;
 
 namespace DeliveryMobile
 {
-	using OnlinePayHelperEventList;
+	using static OnlinePayHelperEventList;
 
 
 	public class PayseraHelper: IOnlinePayHelper

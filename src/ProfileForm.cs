@@ -7,7 +7,6 @@ using Android.Widget;
 using Android.Content.PM;
 using Android.Graphics;
 using System.Threading.Tasks;
-using DeliveryMobile.Functional;
 
 
 namespace DeliveryMobile

@@ -41,6 +41,55 @@ namespace DeliveryMobile
 
 		private ConfigExternal configExternal; //Конфигурация авторизации из API
 
+		protected override void OnCreate(Bundle savedInstanceState)
+		{
+			base.OnCreate(savedInstanceState);
+			SetContentView(Resource.Layout.ProfileLoginForm);
+			Util.UtilContext = this;
+			configExternal = AppConfig.External;
+
+			vBusy = FindViewById<RelativeLayout>(Resource.Id.vBusy);
+			pbBusy = FindViewById<ImageView>(Resource.Id.pbBusy);
+			vAuthorizationType = FindViewById<LinearLayout>(Resource.Id.vAuthorizationType);
+			ePhone = FindViewById<EditText>(Resource.Id.ePhone);
+			btnCall = FindViewById<ToggleButton>(Resource.Id.btnCall);
+			btnSms = FindViewById<ToggleButton>(Resource.Id.btnSms);
+			btnHaveCode = FindViewById<TextView>(Resource.Id.btnHaveCode);
+			var btnBack = FindViewById<Button>(Resource.Id.btnLoginBack);
+			var lblPhoneCaption = FindViewById<TextView>(Resource.Id.lblPhoneCaption);
+			var lblPhonePrefix = FindViewById<TextView>(Resource.Id.lblPhonePrefix);
+			var btnNext = FindViewById<Button>(Resource.Id.btnNext);
+			var lblAgreementCaption = FindViewById<TextView>(Resource.Id.lblAgreementCaption);
+			var lblAgreement = FindViewById<TextView>(Resource.Id.lblAgreement);
+
+			Util.SetTextFont(AppConfig.CaptionTextBold, AppConfig.CaptionTextFont, btnBack);
+			Util.SetTextFont(lblPhoneCaption, lblPhonePrefix, ePhone, btnCall, btnSms, btnHaveCode, btnNext, lblAgreementCaption, lblAgreement);
+
+			btnBack.Text = UtilShared.ToUpper(AppLocalization.ProfileLoginForm.btnBack, AppConfig.CaptionTextUpper);
+			lblPhonePrefix.Text = AppLocalization.Common.PhonePrefix;
+			ePhone.Hint = AppLocalization.Common.PhoneExample;
+			btnCall.TextOn = btnCall.TextOff = AppLocalization.ProfileLoginForm.btnAuthorizationCall;
+			btnSms.TextOn = btnSms.TextOff = AppLocalization.ProfileLoginForm.btnAuthorizationSms;
+			btnHaveCode.Text = AppLocalization.ProfileLoginForm.btnHaveCode;
+			btnNext.Text = AppLocalization.ProfileLoginForm.btnNext.ToUpper();
+			lblAgreementCaption.Text = AppLocalization.ProfileLoginForm.lblAgreementCaption;
+			lblAgreement.Text = AppLocalization.ProfileLoginForm.lblAgreement;
+			// The agreement is offered only when the config has its address.
+			lblAgreementCaption.SetVisible(UtilShared.IsNotNull(configExternal.PlatiusAgreementUrl));
+			lblAgreement.SetVisible(lblAgreementCaption.IsVisible());
+
+			btnBack.Click += (s, e) => OnBackPressed();
+			btnCall.Click += btnCall_Click;
+			btnSms.Click += btnSms_Click;
+			btnHaveCode.Click += (s, e) => ShowLoginConfirmActivity(null);
+			btnNext.Click += (s, e) => AuthSendSms(ePhone.Text);
+			lblAgreement.Click += ShowAgreementActivity;
+
+			HideBusy();
+			InitAuthorizationType();
+			lblPhoneCaption.Text = vAuthorizationType.IsVisible() ? AppLocalization.ProfileLoginForm.lblPhoneCaptionSwitch : AppLocalization.ProfileLoginForm.lblPhoneCaption;
+		}
+
 
 		/// <summary>
 		/// Call and Sms are mutually exclusive. Selecting one deselects the other. The "have code"

@@ -11,7 +11,6 @@ using Android.Runtime;
 using Android.Views;
 using Android.Views.Animations;
 using Android.Widget;
-using DeliveryMobile.ApiDeliveryModels;
 using Java.Security;
 
 namespace DeliveryMobile

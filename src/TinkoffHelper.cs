@@ -148,7 +148,7 @@ namespace DeliveryMobile
             }
 
             // When paying with a saved rebillId, the bank is recorded only if none was stored yet.
-            if (UtilShared.IsNotNull(rebillId) && AppSettings.CardOnlineBankLast == OnlinePayTypeEnum.None)
+            if (UtilShared.IsNotNull(rebillId) && AppSettings.CardOnlineBankLast == OnlinePayType.None)
                 AppSettings.CardOnlineBankLast = AppConfig.External.OnlinePayType;
 
             OnComplete.Invoke(paymentId, true);

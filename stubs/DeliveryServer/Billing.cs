@@ -1,0 +1,111 @@
+// Stand-in of the card gateways behind the delivery server (billing): register / finishAuthorize /
+// orderStatus of each gateway in the shapes its worker in src/ parses, and the payment page it hands
+// out, which redirects to failUrlDM unless the payment was marked paid (Server.MarkPaid).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Text;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace DeliveryServer
+{
+    public partial class Server
+    {
+        /// <summary>Per gateway: the name of the card token its orderStatus returns (null: none).</summary>
+        private static readonly Dictionary<string, string> Gateways = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+        {
+            ["sberbank"] = "bindingId", ["tinkoff"] = "rebillId", ["alfabank"] = null, ["yandexKassa"] = "rebillId",
+            ["liqpay"] = "recurrentToken", ["bepaid"] = "recurrentToken", ["cloudpayments"] = null,
+            ["ecommpay"] = "recurringId", ["paysera"] = "rebillId", ["rfi"] = null
+        };
+
+        private object Billing(string gateway, string action, JObject r, string baseUrl)
+        {
+            gateway = Gateways.Keys.First(k => k.Equals(gateway, StringComparison.OrdinalIgnoreCase));
+            var config = new JObject
+            {
+                ["checkPaymentUrlList"] = new JArray(baseUrl + "/pay/return"),
+                ["hiddenUrlList"] = new JArray(baseUrl + "/pay/return", baseUrl + "/pay/fail"),
+                ["returnUrlDM"] = baseUrl + "/pay/return",
+                ["failUrlDM"] = baseUrl + "/pay/fail",
+                ["forwardUrlDM"] = baseUrl + "/pay/forward",
+                ["timeoutPaymentFlow"] = 120,
+                ["timeoutRequest"] = 30
+            };
+            if (action.Equals("orderStatus", StringComparison.OrdinalIgnoreCase)) return OrderStatus(gateway, r);
+            var isFinish = action.Equals("finishAuthorize", StringComparison.OrdinalIgnoreCase);
+            if (!isFinish && !action.Equals("register", StringComparison.OrdinalIgnoreCase)) return null;
+
+            var orderRequest = r["orderRequest"] ?? r["order"];
+            var order = At(orderRequest, "order");
+            var p = new Payment
+            {
+                Gateway = gateway,
+                Id = Guid.NewGuid().ToString(),
+                OrderExId = Norm(Str(order, "externalId") ?? Str(r, "orderNumber")),
+                Sum = r["sum"] != null ? Dec(r, "sum") : r["amount"] != null ? Dec(r, "amount") : Dec(order, "fullSum")
+            };
+            if (gateway == "rfi" && string.IsNullOrEmpty(Str(r, "cardHashEncrypt")))
+                return new { errorCode = 2, errorMessage = "Проверьте данные карты" };
+            p.Paid = IsPaid(p);
+            Payments.Add(p);
+            var a = new JObject { ["errorCode"] = 0, ["config"] = config };
+            if (isFinish)
+            {
+                // A wallet token has no page: it is paid only if the test marked it so beforehand.
+                if (!p.Paid) return new { errorCode = 1, errorMessage = "Платеж отклонен" };
+                a[gateway == "cloudpayments" ? "invoiceId" : "paymentId"] = p.Id;
+                return a;
+            }
+            var url = $"{baseUrl}/pay/page/{p.Id}";
+            switch (gateway)
+            {
+                case "alfabank": a["orderId"] = p.Id; a["formUrl"] = url; break;
+                case "cloudpayments": a["invoiceId"] = p.Id; a["formUrl"] = url; a["postData"] = new JObject { ["invoiceId"] = p.Id, ["amount"] = p.Sum }.ToString(Formatting.None); break;
+                case "bepaid": a["token"] = p.Id; a["uid"] = null; a["paymentUrl"] = url; break;
+                case "rfi": a["tid"] = p.Id; a["ACSUrl"] = url; a["MD"] = p.Id; a["PaReq"] = Convert.ToBase64String(Encoding.UTF8.GetBytes(p.Id)); a["TermUrl"] = baseUrl + "/pay/return"; break;
+                case "liqpay":
+                    var d = Convert.ToBase64String(Encoding.UTF8.GetBytes(new JObject { ["order_id"] = p.OrderExId, ["amount"] = p.Sum }.ToString(Formatting.None)));
+                    a["paymentId"] = p.Id; a["paymentUrl"] = url; a["data"] = d;
+                    a["signature"] = Convert.ToBase64String(System.Security.Cryptography.SHA1.HashData(Encoding.UTF8.GetBytes(d)));
+                    break;
+                case "paysera": a["paymentId"] = p.Id; a["paymentUrl"] = url; a["postData"] = new JObject { ["paymentId"] = p.Id, ["amount"] = p.Sum }.ToString(Formatting.None); break;
+                default: a["paymentId"] = p.Id; a["paymentUrl"] = url; break;
+            }
+            return a;
+        }
+
+        private object OrderStatus(string gateway, JObject r)
+        {
+            var ids = new[] { "paymentId", "orderId", "orderExId", "paytoken", "trackingId", "tid" }.Select(k => Str(r, k)).Where(x => x != null).Select(Norm).ToList();
+            var p = Payments.LastOrDefault(x => x.Gateway == gateway && ids.Contains(x.Id))
+                ?? Payments.LastOrDefault(x => x.Gateway == gateway && ids.Contains(x.OrderExId));
+            if (p == null || !p.Paid) return new { errorCode = 1, actionCode = 1, errorMessage = "Платеж не оплачен" };
+            var a = new JObject { ["errorCode"] = 0, ["actionCode"] = 0, ["pan"] = "411111******1111" };
+            if (Gateways[gateway] != null) a[Gateways[gateway]] = "card-" + p.Id.Substring(0, 8);
+            if (gateway == "bepaid") a["uid"] = p.Id;
+            if (gateway == "cloudpayments") a["transactionId"] = p.Id;
+            return a;
+        }
+
+        /// <summary>
+        /// /pay/page/{id} (GET or POST of the gateway's form data) redirects to the return or fail
+        /// address; /pay/return, /pay/fail and /pay/forward answer a small page.
+        /// </summary>
+        private void PayPage(HttpListenerContext ctx, string baseUrl, string rest)
+        {
+            if (rest.StartsWith("page/"))
+            {
+                Payment p;
+                lock (sync) p = Payments.FirstOrDefault(x => x.Id == rest.Substring(5));
+                ctx.Response.Redirect($"{baseUrl}/pay/{(p != null && p.Paid ? "return" : "fail")}?paymentId={p?.Id}");
+                ctx.Response.OutputStream.Close();
+                return;
+            }
+            var html = $"<html><body>{(rest == "return" ? "Оплата прошла" : "Оплата не прошла")}</body></html>";
+            Write(ctx, 200, "text/html; charset=utf-8", Encoding.UTF8.GetBytes(html));
+        }
+    }
+}

@@ -1,0 +1,25 @@
+// Stand-in of the delivery server: the program that runs it on 127.0.0.1 until it is stopped.
+// Usage: DeliveryServer [--port N]   (default 5080, or the environment variable DELIVERY_SERVER_PORT)
+using System;
+using System.Threading;
+
+namespace DeliveryServer
+{
+    public static class Program
+    {
+        public static void Main(string[] args)
+        {
+            var port = int.TryParse(Environment.GetEnvironmentVariable("DELIVERY_SERVER_PORT"), out var p) ? p : 5080;
+            var i = Array.IndexOf(args, "--port");
+            if (i >= 0 && i + 1 < args.Length) port = int.Parse(args[i + 1]);
+            var server = new Server(port);
+            server.Start();
+            Console.WriteLine($"Delivery server stand-in at {server.BaseUrl}, mail server at 127.0.0.1:{server.SmtpPort}");
+            var stop = new ManualResetEventSlim();
+            Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Set(); };
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => stop.Set();
+            stop.Wait();
+            server.Stop();
+        }
+    }
+}
