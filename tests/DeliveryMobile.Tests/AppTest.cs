@@ -1,0 +1,43 @@
+using System;
+using System.IO;
+using Android.App;
+using Device;
+using Xunit;
+
+// One app per process: the host is static, so the tests run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace DeliveryMobile.Tests
+{
+    /// <summary>The server stand-in and a freshly installed app on the device, as the README starts them.</summary>
+    public abstract class AppTest : IDisposable
+    {
+        protected readonly DeliveryServer.Server Server = new DeliveryServer.Server();
+        protected readonly string DataDir = Path.Combine(Path.GetTempPath(), "dm-test-" + Guid.NewGuid().ToString("N"));
+        protected Phone Phone;
+
+        protected AppTest(bool start = true)
+        {
+            Server.Start();
+            if (start) Phone = Phone.Start(DataDir, Server.BaseUrl);
+        }
+
+        protected string Screen => Phone.Screen();
+
+        /// <summary>Waits until the screen shows the text (the app works on its own thread).</summary>
+        protected string WaitScreen(string text, int timeoutMs = 20000)
+        {
+            string screen = null;
+            AndroidHost.WaitFor(() => (screen = Phone.Screen()).Contains(text), timeoutMs);
+            Assert.Contains(text, screen);
+            return screen;
+        }
+
+        public virtual void Dispose()
+        {
+            Phone?.Stop();
+            Server.Stop();
+            try { Directory.Delete(DataDir, true); } catch (IOException) { }
+        }
+    }
+}
