@@ -190,7 +190,7 @@ namespace DeliveryMobile
             }
             else
             {
-                var groupList = (DatabaseHelper.GetGroupList() ?? new List<Group>()).Where(x => x.ParentGroup == departmentId).OrderBy(x => x.Order).ToList();
+                var groupList = (DatabaseHelper.GetGroupList() ?? new List<Group>()).Where(x => x.ParentGroup == departmentId && x.IsIncludedInMenu).OrderBy(x => x.Order).ToList();
                 FillGroupList(groupList);
                 isEmptyList = groupList.Count == 0;
             }

@@ -112,7 +112,9 @@ namespace DeliveryMobile
             holder.lblName.Text = UtilShared.ToUpper(product.Name ?? string.Empty, AppConfig.ProductTextUpper);
             holder.lblDescription.Text = product.Description;
             holder.lblDescription.SetVisible(UtilShared.IsNotNull(product.Description), true);
-            holder.lblWeight.Text = $"{product.Weight * product.WeightScale * 1000:0} г";
+            // Weight is in kg, shown as in the product card: grams below 1 kg.
+            decimal weight = product.Weight * product.WeightScale;
+            holder.lblWeight.Text = weight >= 1 ? $"{weight:0.###} кг".Replace(',', '.') : $"{weight * 1000:0} г";
             holder.lblWeight.SetVisible(!isBefit && AppConfig.WeightVisible && product.Weight > 0, true);
 
             holder.lblStatus.Text = product.Unavailable ? AppLocalization.ProductListForm.lblUnavailable : AppLocalization.ProductListForm.lblIsSelfServiceOnly;

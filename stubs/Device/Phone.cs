@@ -192,7 +192,7 @@ namespace Device
         static void Dump(StringBuilder sb, View v, int depth)
         {
             if (v == null || v.Visibility != ViewStates.Visible) return;
-            string id = AndroidHost.IdName(v.Id), pad = new string(' ', depth * 2), line = null;
+            string id = AndroidHost.IdName(v.Id)?.Replace("android:id/", ""), pad = new string(' ', depth * 2), line = null;
             string Named(string kind) => id == null ? kind : kind + " " + id;
             switch (v)
             {
@@ -224,11 +224,11 @@ namespace Device
                 for (int i = 0; i < g.ChildCount; i++) Dump(sb, g.GetChildAt(i), line != null ? depth + 1 : depth);
         }
 
-        /// <summary>A list row on one line: its visible texts and checked states.</summary>
+        /// <summary>A list row on one line: its visible texts and checked states; buttons with their id.</summary>
         static string RowText(View row) => string.Join(" | ", Visible(row).Select(v => v switch
         {
             CompoundButton c => $"[{(c.Checked ? "x" : " ")}] {c.Text}".TrimEnd(),
-            EditText e => Q(e.Text),
+            EditText or Button when AndroidHost.IdName(v.Id) is string id => $"{id} {Q(((TextView)v).Text)}",
             TextView t when !string.IsNullOrEmpty(t.Text) => t.Text.Replace("\n", " / "),
             _ => null,
         }).Where(s => s != null));

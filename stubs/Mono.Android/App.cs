@@ -72,7 +72,7 @@ namespace Android.App
         internal int RequestCode = -1;
         internal Result ResultCode = Result.Canceled;
         internal Intent ResultData;
-        internal bool Resumed, Created;
+        internal bool Resumed, Stopped;
 
         public Activity()
         {
@@ -109,10 +109,10 @@ namespace Android.App
         }
 
         // The host drives the life cycle through these.
-        internal void PerformCreate(Bundle b) { Created = true; OnCreate(b); }
-        internal void PerformResume() { if (Resumed || IsDestroyed) return; Resumed = true; OnResume(); }
+        internal void PerformCreate(Bundle b) => OnCreate(b);
+        internal void PerformResume() { if (Resumed || IsDestroyed) return; Resumed = true; Stopped = false; OnResume(); }
         internal void PerformPause() { if (!Resumed) return; Resumed = false; OnPause(); }
-        internal void PerformStop() => OnStop();
+        internal void PerformStop() { if (Stopped || IsDestroyed) return; Stopped = true; OnStop(); }
         internal void PerformDestroy() { if (IsDestroyed) return; IsDestroyed = true; OnDestroy(); }
         internal void PerformNewIntent(Intent intent) => OnNewIntent(intent);
         internal void PerformActivityResult(int requestCode, Result resultCode, Intent data) => OnActivityResult(requestCode, resultCode, data);
@@ -270,11 +270,15 @@ namespace Android.App
         public int Theme { get; private set; }
         public virtual void SetStyle(DialogFragmentStyle style, int theme) { Style = style; Theme = theme; }
 
+        private int shows;
+
         public virtual int Show(FragmentTransaction transaction, string tag)
         {
             var activity = transaction.Manager.Activity;
+            int show = ++shows;
             AndroidHost.Post(() =>
             {
+                if (show != shows) return; // dismissed before it was shown
                 Activity = activity;
                 Tag = tag;
                 Dialog = new Dialog(activity, Dismiss);
@@ -292,6 +296,7 @@ namespace Android.App
 
         public virtual void Dismiss()
         {
+            shows++;
             if (AndroidHost.HideDialog(this)) { OnStop(); OnDestroy(); OnDismiss(Dialog); }
         }
         public void DismissAllowingStateLoss() => Dismiss();

@@ -67,6 +67,7 @@ namespace Android.App
         public static void Start(Assembly appAssembly, Intent launchIntent = null)
         {
             app = appAssembly;
+            viewTypes = null;
             Res = new ResourceTable(appAssembly);
             ReadManifest(Path.Combine(Path.GetDirectoryName(appAssembly.Location) ?? "", "AndroidManifest.xml"));
             Invoke(() =>
@@ -407,7 +408,7 @@ namespace Android.App
         internal static View Inflate(Context context, int resource, ViewGroup root, bool attachToRoot)
         {
             var file = Res?.LayoutFile(resource) ?? throw new InvalidOperationException($"Layout resource 0x{resource:x} ({Res?.Name("Layout", resource) ?? "unknown"}) has no file");
-            var element = XDocument.Load(file).Root;
+            var element = Res.Layout(file);
             if (element.Name.LocalName == "merge")
             {
                 foreach (var c in element.Elements()) AddBuilt(context, c, root);
@@ -588,6 +589,13 @@ namespace Android.App
             return id;
         }
         public string IdName(int id) => Name("Id", id);
+
+        private readonly Dictionary<string, XElement> layouts = new Dictionary<string, XElement>();
+        /// <summary>The parsed layout file (read once; the elements are only read).</summary>
+        public XElement Layout(string file)
+        {
+            lock (layouts) { if (!layouts.TryGetValue(file, out var e)) layouts[file] = e = XDocument.Load(file).Root; return e; }
+        }
 
         public string LayoutFile(int id)
         {

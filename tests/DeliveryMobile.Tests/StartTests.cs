@@ -19,6 +19,13 @@ namespace DeliveryMobile.Tests
             Assert.True(AppSettings.DbIsInit);
             Assert.NotEmpty(DatabaseHelper.GetCityList());
             Assert.Null(AndroidHost.LastError);
+
+            // The second start keeps the stored menu (same revisions), so the basket survives it.
+            var product = DatabaseHelper.GetProductListByDepatmentAsync().Result.First();
+            DatabaseHelper.SaveBasket(new System.Collections.Generic.List<Basket> { new Basket { Id = System.Guid.NewGuid(), Product = product, Count = 1 } });
+            Phone = Phone.Start(DataDir, Server.BaseUrl, reset: false);
+            WaitScreen("TabHostForm");
+            Assert.Single(DatabaseHelper.GetBasketList());
         }
 
         [Fact]
