@@ -133,17 +133,6 @@ namespace DeliveryMobile
             }
         }
 
-        /// <summary>
-        /// Key columns of a terminal or promotion: id, Region and DepartmentId, read from the
-        /// item's JSON ("region", "departmentId"). An empty region or department means the item
-        /// is for every region or department.
-        /// </summary>
-        private static object[] RegionKeys(Guid id, object item)
-        {
-            var json = JObject.FromObject(item);
-            return new object[] { id, (string)json["region"] ?? string.Empty, (Guid?)json["departmentId"] ?? Guid.Empty };
-        }
-
         // Filter of GetTerminalList and GetActionListAsync: ?1 = region, ?2 = departmentId,
         // ?3 = Guid.Empty. An empty argument does not filter; an item with an empty region or
         // department matches every region or department.
@@ -205,7 +194,7 @@ namespace DeliveryMobile
 
         public static bool SaveTerminalList(List<DeliveryTerminal> terminalList)
         {
-            return Save("Terminal", terminalList, x => RegionKeys(x.Id, x));
+            return Save("Terminal", terminalList, x => new object[] { x.Id, x.Region ?? string.Empty, x.DepartmentId });
         }
 
         public static List<MarketingAction> GetActionList()
@@ -223,7 +212,7 @@ namespace DeliveryMobile
 
         public static bool SaveActionList(List<MarketingAction> actionList)
         {
-            return Save("MarketingAction", actionList, x => RegionKeys(x.Id, x));
+            return Save("MarketingAction", actionList, x => new object[] { x.Id, x.Region ?? string.Empty, x.DepartmentId });
         }
 
         public static OrganizationInfo GetOrganization()

@@ -19,7 +19,14 @@ namespace DeliveryMobile.Tests
         protected AppTest(bool start = true)
         {
             Server.Start();
-            if (start) Phone = Phone.Start(DataDir, Server.BaseUrl);
+            if (start) StartApp();
+        }
+
+        /// <summary>Starts the app and waits for the tabs that follow the splash screen's download.</summary>
+        protected void StartApp(bool reset = true)
+        {
+            Phone = Phone.Start(DataDir, Server.BaseUrl, reset);
+            WaitScreen("TabHostForm");
         }
 
         protected string Screen => Phone.Screen();

@@ -12,8 +12,8 @@ namespace DeliveryMobile.Tests
         [Fact]
         public void FirstStartDownloadsTheDataAndOpensTheTabs()
         {
-            Phone = Phone.Start(DataDir, Server.BaseUrl);
-            var screen = WaitScreen("TabHostForm");
+            StartApp();
+            var screen = Screen;
             Assert.Contains("Меню", screen);
             Assert.Contains("Корзина", screen);
             Assert.True(AppSettings.DbIsInit);
@@ -23,8 +23,7 @@ namespace DeliveryMobile.Tests
             // The second start keeps the stored menu (same revisions), so the basket survives it.
             var product = DatabaseHelper.GetProductListByDepatmentAsync().Result.First();
             DatabaseHelper.SaveBasket(new System.Collections.Generic.List<Basket> { new Basket { Id = System.Guid.NewGuid(), Product = product, Count = 1 } });
-            Phone = Phone.Start(DataDir, Server.BaseUrl, reset: false);
-            WaitScreen("TabHostForm");
+            StartApp(reset: false);
             Assert.Single(DatabaseHelper.GetBasketList());
         }
 
