@@ -12,7 +12,7 @@ namespace DeliveryMobile
     public class Basket
     {
         [JsonProperty("id")]
-        public Guid Id { get; set; }
+        public Guid Id { get; set; } = Guid.NewGuid();
 
         [JsonProperty("itemType")]
         public BasketItemType ItemType { get; set; }

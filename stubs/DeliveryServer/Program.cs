@@ -1,5 +1,6 @@
 // Stand-in of the delivery server: the program that runs it on 127.0.0.1 until it is stopped.
-// Usage: DeliveryServer [--port N]   (default 5080, or the environment variable DELIVERY_SERVER_PORT)
+// Usage: DeliveryServer [--port N] [--online-pay GATEWAY]   (port 5080 or the environment variable
+// DELIVERY_SERVER_PORT; GATEWAY is the config's onlinePayType: sberbank, tinkoff, alfabank, ...)
 using System;
 using System.Threading;
 
@@ -13,6 +14,8 @@ namespace DeliveryServer
             var i = Array.IndexOf(args, "--port");
             if (i >= 0 && i + 1 < args.Length) port = int.Parse(args[i + 1]);
             var server = new Server(port);
+            var pay = Array.IndexOf(args, "--online-pay");
+            if (pay >= 0 && pay + 1 < args.Length) server.OnlinePayType = args[pay + 1];
             server.Start();
             Console.WriteLine($"Delivery server stand-in at {server.BaseUrl}, mail server at 127.0.0.1:{server.SmtpPort}");
             var stop = new ManualResetEventSlim();

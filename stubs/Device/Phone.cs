@@ -193,7 +193,9 @@ namespace Device
         {
             if (v == null || v.Visibility != ViewStates.Visible) return;
             string id = AndroidHost.IdName(v.Id)?.Replace("android:id/", ""), pad = new string(' ', depth * 2), line = null;
-            string Named(string kind) => id == null ? kind : kind + " " + id;
+            // A button without an id is named by its place in its parent: tap it with "row <parent id> <index>".
+            string Named(string kind) => id != null ? kind + " " + id
+                : v is Button && v.Parent is ViewGroup p ? $"{kind} [{Enumerable.Range(0, p.ChildCount).First(i => p.GetChildAt(i) == v)}]" : kind;
             switch (v)
             {
                 case TabWidget tw:

@@ -57,7 +57,7 @@ namespace Device
                         case "type": phone.Type(Arg(1), parts.Length > 2 ? parts[2] : ""); break;
                         case "back": phone.Back(); break;
                         case "push": phone.Push(JsonConvert.DeserializeObject<Dictionary<string, string>>(line.Trim().Substring(4))); break;
-                        case "camera": phone.Camera(parts.Length > 1 ? line.Trim().Substring(6).Trim() : null); continue;
+                        case "camera": phone.Camera(parts.Length > 1 ? line.Trim().Substring(6).Trim() : null); break;
                         case "location": phone.SetLocation(double.Parse(Arg(1), CultureInfo.InvariantCulture), double.Parse(Arg(2), CultureInfo.InvariantCulture)); break;
                         case "screen": break;
                         case "quit": phone.Stop(); return 0;

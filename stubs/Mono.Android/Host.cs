@@ -486,6 +486,7 @@ namespace Android.App
             }
             if (view is CompoundButton cb && Attr("checked") == "true") cb.Checked = true;
             if (view is ImageView iv && Attr("src") is string src && src.StartsWith("@drawable/")) iv.SetImageResource(Res.Id("Drawable", src.Substring(10)));
+            if (Attr("background") is string bg && bg.StartsWith("@drawable/")) view.SetBackgroundResource(Res.Id("Drawable", bg.Substring(10)));
         }
 
         private static int IdOfAttribute(string value)
