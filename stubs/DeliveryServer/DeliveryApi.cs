@@ -184,7 +184,7 @@ namespace DeliveryServer
                     if (stopped.Contains(Id(item, "id")))
                         problems.Add($"«{item["name"]}» закончился в ресторане «{term["name"]}»");
             }
-            if (zone != null && sum < Dec(zone, "minSum"))
+            if (zone != null && sum > 0 && sum < Dec(zone, "minSum"))
                 problems.Add($"Минимальная сумма заказа для доставки {Dec(zone, "minSum"):0} ₽");
             var fee = zone != null && sum < Dec(zone, "freeDeliverySum") ? Dec(zone, "deliverySum") : 0;
             return new JObject
