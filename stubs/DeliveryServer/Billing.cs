@@ -1,6 +1,7 @@
 // Stand-in of the card gateways behind the delivery server (billing): register / finishAuthorize /
 // orderStatus of each gateway in the shapes its worker in src/ parses, and the payment page it hands
-// out, which redirects to failUrlDM unless the payment was marked paid (Server.MarkPaid).
+// out, which redirects to failUrlDM unless the payment was marked paid (Server.MarkPaid). A test may
+// set fields of the next answer to a call (Server.NextAnswer), e.g. a declined card's actionCode.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -21,7 +22,33 @@ namespace DeliveryServer
             ["ecommpay"] = "recurringId", ["paysera"] = "rebillId", ["rfi"] = null
         };
 
+        private readonly Dictionary<string, JObject> nextAnswers = new Dictionary<string, JObject>(StringComparer.OrdinalIgnoreCase);
+        /// <summary>Payment id → the form its page must be posted (Liqpay, CloudPayments, Paysera, RFI).</summary>
+        private readonly Dictionary<string, string> pageForms = new Dictionary<string, string>();
+
+        /// <summary>
+        /// Fields the next answer to a gateway call ("register", "orderStatus", "finishAuthorize")
+        /// takes over its own, e.g. NextAnswer("orderStatus", new { actionCode = 2 }) for a card
+        /// without money, or new { uid = (string)null }.
+        /// </summary>
+        public void NextAnswer(string action, object fields)
+        {
+            lock (sync) nextAnswers[action] = JObject.FromObject(fields);
+        }
+
         private object Billing(string gateway, string action, JObject r, string baseUrl)
+        {
+            var answer = Answer(gateway, action, r, baseUrl);
+            if (answer == null || !nextAnswers.Remove(action, out var next)) return answer;
+            var a = JObject.FromObject(answer);
+            foreach (var f in next) a[f.Key] = f.Value;
+            return a;
+        }
+
+        private static string Form(params (string Key, string Value)[] fields) =>
+            new System.Net.Http.FormUrlEncodedContent(fields.Select(f => new KeyValuePair<string, string>(f.Key, f.Value))).ReadAsStringAsync().Result;
+
+        private object Answer(string gateway, string action, JObject r, string baseUrl)
         {
             gateway = Gateways.Keys.First(k => k.Equals(gateway, StringComparison.OrdinalIgnoreCase));
             var config = new JObject
@@ -63,15 +90,18 @@ namespace DeliveryServer
             switch (gateway)
             {
                 case "alfabank": a["orderId"] = p.Id; a["formUrl"] = url; break;
-                case "cloudpayments": a["invoiceId"] = p.Id; a["formUrl"] = url; a["postData"] = new JObject { ["invoiceId"] = p.Id, ["amount"] = p.Sum }.ToString(Formatting.None); break;
+                case "cloudpayments": a["invoiceId"] = p.Id; a["formUrl"] = url; a["postData"] = pageForms[p.Id] = new JObject { ["invoiceId"] = p.Id, ["amount"] = p.Sum }.ToString(Formatting.None); break;
                 case "bepaid": a["token"] = p.Id; a["uid"] = null; a["paymentUrl"] = url; break;
-                case "rfi": a["tid"] = p.Id; a["ACSUrl"] = url; a["MD"] = p.Id; a["PaReq"] = Convert.ToBase64String(Encoding.UTF8.GetBytes(p.Id)); a["TermUrl"] = baseUrl + "/pay/return"; break;
+                case "rfi": a["tid"] = p.Id; a["ACSUrl"] = url; a["MD"] = p.Id; a["PaReq"] = Convert.ToBase64String(Encoding.UTF8.GetBytes(p.Id)); a["TermUrl"] = baseUrl + "/pay/return";
+                    pageForms[p.Id] = Form(("PaReq", (string)a["PaReq"]), ("MD", p.Id), ("TermUrl", (string)a["TermUrl"]));
+                    break;
                 case "liqpay":
                     var d = Convert.ToBase64String(Encoding.UTF8.GetBytes(new JObject { ["order_id"] = p.OrderExId, ["amount"] = p.Sum }.ToString(Formatting.None)));
                     a["paymentId"] = p.Id; a["paymentUrl"] = url; a["data"] = d;
                     a["signature"] = Convert.ToBase64String(System.Security.Cryptography.SHA1.HashData(Encoding.UTF8.GetBytes(d)));
+                    pageForms[p.Id] = Form(("data", d), ("signature", (string)a["signature"]));
                     break;
-                case "paysera": a["paymentId"] = p.Id; a["paymentUrl"] = url; a["postData"] = new JObject { ["paymentId"] = p.Id, ["amount"] = p.Sum }.ToString(Formatting.None); break;
+                case "paysera": a["paymentId"] = p.Id; a["paymentUrl"] = url; a["postData"] = pageForms[p.Id] = new JObject { ["paymentId"] = p.Id, ["amount"] = p.Sum }.ToString(Formatting.None); break;
                 default: a["paymentId"] = p.Id; a["paymentUrl"] = url; break;
             }
             return a;
@@ -91,15 +121,23 @@ namespace DeliveryServer
         }
 
         /// <summary>
-        /// /pay/page/{id} (GET or POST of the gateway's form data) redirects to the return or fail
-        /// address; /pay/return, /pay/fail and /pay/forward answer a small page.
+        /// /pay/page/{id} (GET, or POST of the gateway's form data) redirects to the return or fail
+        /// address, a page without its form answers 400; /pay/return, /pay/fail and /pay/forward
+        /// answer a small page.
         /// </summary>
         private void PayPage(HttpListenerContext ctx, string baseUrl, string rest)
         {
             if (rest.StartsWith("page/"))
             {
                 Payment p;
-                lock (sync) p = Payments.FirstOrDefault(x => x.Id == rest.Substring(5));
+                string form;
+                lock (sync) { p = Payments.FirstOrDefault(x => x.Id == rest.Substring(5)); pageForms.TryGetValue(rest.Substring(5), out form); }
+                // The body itself is read before this; its length tells whether the form came whole.
+                if (form != null && (ctx.Request.HttpMethod != "POST" || ctx.Request.ContentLength64 != Encoding.UTF8.GetByteCount(form)))
+                {
+                    Write(ctx, 400, "text/html; charset=utf-8", Encoding.UTF8.GetBytes("<html><body>Нет данных платежа</body></html>"));
+                    return;
+                }
                 ctx.Response.Redirect($"{baseUrl}/pay/{(p != null && p.Paid ? "return" : "fail")}?paymentId={p?.Id}");
                 ctx.Response.OutputStream.Close();
                 return;
