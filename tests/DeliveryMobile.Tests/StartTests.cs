@@ -40,5 +40,26 @@ namespace DeliveryMobile.Tests
             screen = WaitScreen("Проверьте подключение к интернету");
             Assert.DoesNotContain("TabHostForm", screen);
         }
+    
+        [Fact]
+        public void WithSeveralRegionsTheStartAsksForOne()
+        {
+            var data = System.IO.File.ReadAllText(System.IO.Path.Combine(System.AppContext.BaseDirectory, "data.json"))
+                .Replace("\"name\": \"Зеленоград\",\n   \"region\": \"Москва\"", "\"name\": \"Зеленоград\",\n   \"region\": \"Зеленоград\"");
+            var file = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllText(file, data);
+            var server = new DeliveryServer.Server(0, file);
+            server.Start();
+            try
+            {
+                Phone = Phone.Start(DataDir, server.BaseUrl);
+                var screen = WaitScreen("Выберите регион");
+                Assert.Contains("Зеленоград", screen);
+                Phone.TapRow("llPopupMenuList", 5); // after the template line and button: a divider and a button per region
+                WaitScreen("TabHostForm");
+                Assert.Equal("Зеленоград", AppSettings.Region);
+            }
+            finally { server.Stop(); System.IO.File.Delete(file); }
+        }
     }
 }
