@@ -23,7 +23,7 @@ namespace DeliveryMobile.Tests
             // Two phones and two addresses are offered in a list; the one picked leaves the app.
             Phone.Tap("vPhone");
             Phone.TapRow("llPopupMenuList", 5);
-            Assert.Contains("outside VIEW tel:+7 (499) 765-43-21", Screen);
+            Assert.Contains("outside VIEW tel:+74997654321", Screen);
             Phone.Tap("vEmail");
             Phone.TapRow("llPopupMenuList", 3);
             Assert.Contains("outside VIEW mailto:info@pizza.example", Screen);
