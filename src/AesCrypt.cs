@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 
@@ -25,15 +26,7 @@ namespace DeliveryMobile
             using (var aes = Create(key))
             {
                 aes.GenerateIV();
-                using (var encryptor = aes.CreateEncryptor())
-                {
-                    var plain = Encoding.UTF8.GetBytes(plainText);
-                    var cipher = encryptor.TransformFinalBlock(plain, 0, plain.Length);
-                    var result = new byte[aes.IV.Length + cipher.Length];
-                    aes.IV.CopyTo(result, 0);
-                    cipher.CopyTo(result, aes.IV.Length);
-                    return Convert.ToBase64String(result);
-                }
+                return Convert.ToBase64String(aes.IV.Concat(aes.EncryptCbc(Encoding.UTF8.GetBytes(plainText), aes.IV)).ToArray());
             }
         }
 
@@ -44,13 +37,7 @@ namespace DeliveryMobile
             {
                 var data = Convert.FromBase64String(cipherText);
                 using (var aes = Create(key))
-                {
-                    var iv = new byte[16];
-                    Array.Copy(data, iv, iv.Length);
-                    aes.IV = iv;
-                    using (var decryptor = aes.CreateDecryptor())
-                        return Encoding.UTF8.GetString(decryptor.TransformFinalBlock(data, iv.Length, data.Length - iv.Length));
-                }
+                    return Encoding.UTF8.GetString(aes.DecryptCbc(data.AsSpan(16), data.AsSpan(0, 16)));
             }
             catch
             {
@@ -70,11 +57,7 @@ namespace DeliveryMobile
             {
                 var data = Convert.FromBase64String(cipherText);
                 using (var aes = Create(null))
-                {
-                    aes.IV = MD5.HashData(Encoding.UTF8.GetBytes(KeyDefault));
-                    using (var decryptor = aes.CreateDecryptor())
-                        return Encoding.UTF8.GetString(decryptor.TransformFinalBlock(data, 0, data.Length));
-                }
+                    return Encoding.UTF8.GetString(aes.DecryptCbc(data, MD5.HashData(Encoding.UTF8.GetBytes(KeyDefault))));
             }
             catch
             {
@@ -82,11 +65,12 @@ namespace DeliveryMobile
             }
         }
 
+        /// <summary>
+        /// EncryptCbc / DecryptCbc pad with PKCS7.
+        /// </summary>
         private static Aes Create(string key)
         {
             var aes = Aes.Create();
-            aes.Mode = CipherMode.CBC;
-            aes.Padding = PaddingMode.PKCS7;
             aes.Key = SHA256.HashData(Encoding.UTF8.GetBytes(key ?? KeyDefault));
             return aes;
         }

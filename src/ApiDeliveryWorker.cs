@@ -36,7 +36,7 @@ namespace DeliveryMobile
         private static async Task<T> PostAsync<T>(string path, object body, Func<string, T> create,
             CancellationToken ct = default, string apiUrl = null, bool isAuth = true, bool isReport = true) where T : class
         {
-            var url = $"{apiUrl ?? ApiUrl}/api/{"1"}/{path}";
+            var url = $"{apiUrl ?? ApiUrl}/api/1/{path}";
             var json = JsonConvert.SerializeObject(body);
             var signature = UtilShared.SignString(UtilShared.ReverseString(Secret.Sign), json);
 

@@ -135,23 +135,7 @@ namespace DeliveryMobile
             holder.lblCategory.Text = item.ItemType == BasketItemType.FreeProduct ? AppLocalization.BasketForm.lblFreeProductCategory : AppLocalization.BasketForm.lblUpSaleCategory;
             holder.lblCategory.SetVisible(isOffer && (position == 0 || items[position - 1].ItemType != item.ItemType), true);
 
-            var fileName = DatabaseHelper.GetPhotoFileName(product.Id, product.ImageId);
-            if (product.IsImageExist && DatabaseHelper.CheckPhoto(fileName))
-            {
-                ProductListAdapter.LoadImage(holder.imgPhoto, fileName, sizeX, sizeY);
-            }
-            else
-            {
-                holder.imgPhoto.SetImageResource(Resource.Drawable.ic_noimage);
-            }
-            if (product.IsStickerImageExist)
-            {
-                ProductListAdapter.LoadSticker(holder.imgSticker, DatabaseHelper.GetPhotoFileName("stickerList", product.StickerImageId));
-            }
-            else
-            {
-                holder.imgSticker.SetHidden();
-            }
+            ProductListAdapter.LoadPhoto(holder.imgPhoto, holder.imgSticker, product, sizeX, sizeY);
 
             holder.lblName.Text = UtilShared.ToUpper(product.Name ?? string.Empty, AppConfig.ProductTextUpper);
             holder.lblModifier.Text = OrderItemModifier.GetModifierStr(item.ModifierList, true);

@@ -42,7 +42,6 @@ namespace DeliveryMobile
 
         private async void LoadTransactionListAsync()
         {
-            pbBusy.SetVisible();
             pbBusy.StartProgressBar();
 
             List<BonusTransaction> list = null;
@@ -57,7 +56,6 @@ namespace DeliveryMobile
             finally
             {
                 pbBusy.StopProgressBar();
-                pbBusy.SetHidden();
             }
 
             if (list == null)

@@ -6,7 +6,6 @@ namespace DeliveryMobile
     /// </summary>
     public enum ErrorCodeEnum
     {
-        NoError = 0,
-        Error = 1
+        NoError = 0
     }
 }

@@ -110,7 +110,7 @@ namespace DeliveryMobile
 
         private async void LoadDepartmentList()
         {
-            departmentList = DatabaseHelper.GetDepartmentList() ?? new List<Group>();
+            departmentList = DatabaseHelper.GetDepartmentList();
 
             // A single department is taken without asking.
             if (AppSettings.DepartmentIdActive == Guid.Empty && departmentList.Count == 1)
@@ -190,7 +190,7 @@ namespace DeliveryMobile
             }
             else
             {
-                var groupList = (DatabaseHelper.GetGroupList() ?? new List<Group>()).Where(x => x.ParentGroup == departmentId && x.IsIncludedInMenu).OrderBy(x => x.Order).ToList();
+                var groupList = DatabaseHelper.GetGroupList().Where(x => x.ParentGroup == departmentId && x.IsIncludedInMenu).OrderBy(x => x.Order).ToList();
                 FillGroupList(groupList);
                 isEmptyList = groupList.Count == 0;
             }
@@ -237,7 +237,7 @@ namespace DeliveryMobile
         {
             Intent intent = new Intent(this, typeof(ProductListForm));
             intent.PutExtra("paramGroupId", groupId.ToString());
-            intent.PutExtra("paramGroupName", DatabaseHelper.GetGroupList()?.Find(x => x.Id == groupId)?.Name);
+            intent.PutExtra("paramGroupName", DatabaseHelper.GetGroupList().Find(x => x.Id == groupId)?.Name);
             (Parent as GroupListActivityGroup)?.StartChildActivity(typeof(ProductListForm).Name, intent);
         }
 

@@ -62,7 +62,7 @@ namespace DeliveryMobile
 
         private void UpdateList()
         {
-            historyList = (DatabaseHelper.GetHistoryList() ?? new List<History>()).OrderByDescending(x => x.DateSort).ToList();
+            historyList = DatabaseHelper.GetHistoryList().OrderByDescending(x => x.DateSort).ToList();
             lvHistory.Adapter = new TerminalListForm.TextListAdapter(this, historyList.Select(x =>
                 $"{x.Name} ({x.DateCreateStr})\n{x.Status}\n{UtilShared.ToCurrencyStr(x.SumWithDiscount)} {AppLocalization.Common.CurrencyStr}").ToList());
             lblEmptyList.SetVisible(historyList.Count == 0, true);

@@ -135,7 +135,7 @@ namespace DeliveryMobile
         private void SaveOpinion()
         {
             List<History> historyList = DatabaseHelper.GetHistoryList();
-            History history = historyList?.Find(x => x.OrderId == opinion.OrderId);
+            History history = historyList.Find(x => x.OrderId == opinion.OrderId);
             if (history == null) return;
 
             history.Opinion = opinion;

@@ -235,7 +235,7 @@ namespace DeliveryMobile
 
             var history = new History(orderRequest);
             history.UpdateSavedProperties(orderInfo);
-            var historyList = DatabaseHelper.GetHistoryList() ?? new List<History>();
+            var historyList = DatabaseHelper.GetHistoryList();
             historyList.Add(history);
             DatabaseHelper.SaveHistoryList(historyList);
             AppDelegate.Sender?.RaiseEventChangeOrder(history, AppProcessStatusType.None);

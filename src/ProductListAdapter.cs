@@ -91,23 +91,7 @@ namespace DeliveryMobile
             holder.lblCategory.Text = UtilShared.ToUpper(product.ParentGroupName ?? string.Empty, AppConfig.ProductCategoryTextUpper);
             holder.lblCategory.SetVisible(items[position].IsFirstInGroup && UtilShared.IsNotNull(product.ParentGroupName), true);
 
-            var fileName = DatabaseHelper.GetPhotoFileName(product.Id, product.ImageId);
-            if (product.IsImageExist && DatabaseHelper.CheckPhoto(fileName))
-            {
-                LoadImage(holder.imgPhoto, fileName, imageWidth, imageHeight);
-            }
-            else
-            {
-                holder.imgPhoto.SetImageResource(Resource.Drawable.ic_noimage);
-            }
-            if (product.IsStickerImageExist)
-            {
-                LoadSticker(holder.imgSticker, DatabaseHelper.GetPhotoFileName("stickerList", product.StickerImageId));
-            }
-            else
-            {
-                holder.imgSticker.SetHidden();
-            }
+            LoadPhoto(holder.imgPhoto, holder.imgSticker, product, imageWidth, imageHeight);
 
             holder.lblName.Text = UtilShared.ToUpper(product.Name ?? string.Empty, AppConfig.ProductTextUpper);
             holder.lblDescription.Text = product.Description;
@@ -128,6 +112,31 @@ namespace DeliveryMobile
             holder.btnBasket.SetVisible(!isBasketHidden && !product.Unavailable, true);
 
             return convertView;
+        }
+
+        /// <summary>
+        /// The product's photo (or the no-image picture) and its sticker, as list rows show them
+        /// (also the basket rows).
+        /// </summary>
+        public static void LoadPhoto(ImageView imgPhoto, ImageView imgSticker, Product product, int width, int height)
+        {
+            var fileName = DatabaseHelper.GetPhotoFileName(product.Id, product.ImageId);
+            if (product.IsImageExist && DatabaseHelper.CheckPhoto(fileName))
+            {
+                LoadImage(imgPhoto, fileName, width, height);
+            }
+            else
+            {
+                imgPhoto.SetImageResource(Resource.Drawable.ic_noimage);
+            }
+            if (product.IsStickerImageExist)
+            {
+                LoadSticker(imgSticker, DatabaseHelper.GetPhotoFileName("stickerList", product.StickerImageId));
+            }
+            else
+            {
+                imgSticker.SetHidden();
+            }
         }
 
         /// <summary>

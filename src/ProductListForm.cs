@@ -50,7 +50,7 @@ namespace DeliveryMobile
             lvProduct.ItemClick += (s, e) => ShowProductPage(context, productList, e.Position);
 
             var groupId = new Guid(Intent.GetStringExtra("paramGroupId") ?? Guid.Empty.ToString());
-            productList = FilterProductList(DatabaseHelper.GetProductListByGroup(groupId)?.Select(p => new ProductEx(p, null)).ToList());
+            productList = FilterProductList(DatabaseHelper.GetProductListByGroup(groupId).Select(p => new ProductEx(p, null)).ToList());
             BindProductList(context, lvProduct, productList);
             lblEmptyList.SetVisible(productList.Count == 0, true);
 
@@ -119,11 +119,11 @@ namespace DeliveryMobile
         public static List<ProductEx> FilterProductList(List<ProductEx> list)
         {
             var terminalIdList = AppSettings.TerminalIdActiveList;
-            var stopList = DatabaseHelper.GetStopListByTerminal(terminalIdList)?.Where(s => s.Balance <= 0).Select(s => s.ProductId).ToList();
+            var stopList = DatabaseHelper.GetStopListByTerminal(terminalIdList).Where(s => s.Balance <= 0).Select(s => s.ProductId).ToList();
 
-            list = (list ?? new List<ProductEx>()).Where(p => p.Product.IsIncludedInMenu
+            list = list.Where(p => p.Product.IsIncludedInMenu
                 && (terminalIdList == null || p.Product.ProhibitedToSaleOn == null || terminalIdList.Except(p.Product.ProhibitedToSaleOn.Select(pt => pt.TerminalId)).Any())
-                && (terminalIdList == null || stopList == null || stopList.Count(s => s == p.Product.Id) < terminalIdList.Count)).ToList();
+                && (terminalIdList == null || stopList.Count(s => s == p.Product.Id) < terminalIdList.Count)).ToList();
             list.ForEach(p =>
             {
                 p.Product.PriceByTerminalUpdate();

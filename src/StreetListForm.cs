@@ -48,7 +48,7 @@ namespace DeliveryMobile
 
         private async void LoadStreetListAsync()
         {
-            streetList = (await DatabaseHelper.GetStreetListByCityAsync(AppSettings.CityId) ?? new List<Street>()).OrderBy(x => x.Name).ToList();
+            streetList = (await DatabaseHelper.GetStreetListByCityAsync(AppSettings.CityId)).OrderBy(x => x.Name).ToList();
             UpdateList(null);
         }
 

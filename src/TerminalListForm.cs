@@ -53,7 +53,7 @@ namespace DeliveryMobile
             {
                 departmentId = new Guid(Intent.GetStringExtra("paramDepartmentId") ?? AppSettings.DepartmentIdActive.ToString());
             }
-            terminalList = (DatabaseHelper.GetTerminalList(AppSettings.Region, departmentId) ?? new List<DeliveryTerminal>())
+            terminalList = DatabaseHelper.GetTerminalList(AppSettings.Region, departmentId)
                 .Where(t => orderType < 0 || (!t.IsOrderProhibited && (t.OrderTypeList == null || t.OrderTypeList.Contains((OrderTypeEnum)orderType))))
                 .ToList();
 

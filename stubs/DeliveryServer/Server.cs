@@ -115,7 +115,6 @@ namespace DeliveryServer
             smtp.MessageReceived += (s, e) => OnMail(e.Message);
             listener = new HttpListener();
             listener.Prefixes.Add($"http://127.0.0.1:{Port}/");
-            listener.Prefixes.Add($"http://localhost:{Port}/");
             listener.Start();
             Task.Run(async () =>
             {
@@ -201,7 +200,6 @@ namespace DeliveryServer
         {
             foreach (var v in t.SelectTokens("..*").OfType<JValue>().Where(v => v.Type == JTokenType.String && ((string)v).StartsWith("/images/")).ToList())
                 v.Value = baseUrl + (string)v;
-            if (t is JValue s && s.Type == JTokenType.String && ((string)s).StartsWith("/images/")) s.Value = baseUrl + (string)s;
             return t;
         }
 
