@@ -12,8 +12,8 @@ using Android.Widget;
 
 namespace Android.App
 {
-    public enum Result { Canceled = 0, Ok = -1, FirstUser = 1 }
-    public enum DialogFragmentStyle { Normal = 0, NoTitle = 1, NoFrame = 2, NoInput = 3 }
+    public enum Result { Canceled = 0, Ok = -1 }
+    public enum DialogFragmentStyle { Normal = 0 }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ActivityAttribute : Attribute
@@ -30,7 +30,6 @@ namespace Android.App
     public sealed class ApplicationAttribute : Attribute
     {
         public bool Debuggable { get; set; }
-        public string Label { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
@@ -87,10 +86,8 @@ namespace Android.App
         public Window Window { get; }
         public virtual FragmentManager FragmentManager { get; }
         public virtual LayoutInflater LayoutInflater => LayoutInflater.From(this);
-        public View CurrentFocus => Window.CurrentFocus;
         public bool IsFinishing { get; internal set; }
         public bool IsDestroyed { get; internal set; }
-        public string Title { get; set; }
 
         protected virtual void OnCreate(Bundle savedInstanceState) { }
         protected virtual void OnResume() { }
@@ -125,7 +122,6 @@ namespace Android.App
         }
         public virtual void FinishFromChild(Activity child) => Finish();
         public virtual void FinishActivityFromChild(Activity child, int requestCode) { }
-        public void FinishActivity(int requestCode) => Parent?.FinishActivityFromChild(this, requestCode);
         public virtual void OverridePendingTransition(int enterAnim, int exitAnim) { }
 
         public virtual void SetContentView(View view)
@@ -173,7 +169,6 @@ namespace Android.App
 
         public LocalActivityManager(Activity parent, bool singleMode) { this.parent = parent; }
         public Activity CurrentActivity { get; private set; }
-        public string CurrentId => activities.FirstOrDefault(a => a.Activity == CurrentActivity).Id;
         public Activity GetActivity(string id) => activities.FirstOrDefault(a => a.Id == id).Activity;
 
         public Window StartActivity(string id, Intent intent)
@@ -231,14 +226,7 @@ namespace Android.App
     public class Fragment : Java.Lang.Object
     {
         public Activity Activity { get; internal set; }
-        public Context Context => Activity;
         public View View { get; internal set; }
-        public Bundle Arguments { get; set; }
-        public string Tag { get; internal set; }
-        public int Id { get; internal set; }
-        public bool IsAdded => Activity != null;
-        public FragmentManager FragmentManager => Activity?.FragmentManager;
-        public Android.Content.Res.Resources Resources => (Activity ?? Application.Context)?.Resources;
         public virtual void OnCreate(Bundle savedInstanceState) { }
         public virtual View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) => null;
         public virtual void OnActivityCreated(Bundle savedInstanceState) { }
@@ -250,13 +238,9 @@ namespace Android.App
 
     public class Dialog : Java.Lang.Object, IDialogInterface
     {
-        private readonly Action dismiss;
-        internal Dialog(Context context, Action dismiss) { Window = new Window(context); this.dismiss = dismiss; }
+        internal Dialog(Context context) { Window = new Window(context); }
         public Window Window { get; }
-        public bool CanceledOnTouchOutside { get; private set; } = true;
-        public void SetCanceledOnTouchOutside(bool cancel) { CanceledOnTouchOutside = cancel; }
-        public void Dismiss() => dismiss();
-        public void Cancel() => dismiss();
+        public void SetCanceledOnTouchOutside(bool cancel) { }
     }
 
     /// <summary>Show makes the dialog (OnCreate, OnCreateView, OnActivityCreated, OnStart) on the UI thread and
@@ -265,10 +249,7 @@ namespace Android.App
     {
         public Dialog Dialog { get; private set; }
         public bool Cancelable { get; set; } = true;
-        public bool ShowsDialog { get; set; } = true;
-        public DialogFragmentStyle Style { get; private set; }
-        public int Theme { get; private set; }
-        public virtual void SetStyle(DialogFragmentStyle style, int theme) { Style = style; Theme = theme; }
+        public virtual void SetStyle(DialogFragmentStyle style, int theme) { }
 
         private int shows;
 
@@ -280,8 +261,7 @@ namespace Android.App
             {
                 if (show != shows) return; // dismissed before it was shown
                 Activity = activity;
-                Tag = tag;
-                Dialog = new Dialog(activity, Dismiss);
+                Dialog = new Dialog(activity);
                 OnCreate(null);
                 View = OnCreateView(LayoutInflater.From(activity), null, null);
                 if (View != null) ((ViewGroup)Dialog.Window.DecorView).AddView(View);
@@ -292,14 +272,12 @@ namespace Android.App
             });
             return 0;
         }
-        public void Show(FragmentManager manager, string tag) => Show(manager.BeginTransaction(), tag);
 
         public virtual void Dismiss()
         {
             shows++;
             if (AndroidHost.HideDialog(this)) { OnStop(); OnDestroy(); OnDismiss(Dialog); }
         }
-        public void DismissAllowingStateLoss() => Dismiss();
         public virtual void OnDismiss(IDialogInterface dialog) { }
         public virtual void OnCancel(IDialogInterface dialog) { }
     }
@@ -311,15 +289,12 @@ namespace Android.App
         internal Activity Activity { get; }
         public virtual FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
         public virtual Fragment FindFragmentById(int id) => byId.TryGetValue(id, out var f) ? f : null;
-        internal void Add(int id, Fragment fragment) { fragment.Activity = Activity; fragment.Id = id; byId[id] = fragment; }
-        public bool ExecutePendingTransactions() => true;
+        internal void Add(int id, Fragment fragment) { fragment.Activity = Activity; byId[id] = fragment; }
     }
 
     public class FragmentTransaction : Java.Lang.Object
     {
         internal FragmentTransaction(FragmentManager manager) { Manager = manager; }
         internal FragmentManager Manager { get; }
-        public int Commit() => 0;
-        public int CommitAllowingStateLoss() => 0;
     }
 }

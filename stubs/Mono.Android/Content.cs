@@ -17,7 +17,6 @@ namespace Android
             public const string AccessCoarseLocation = "android.permission.ACCESS_COARSE_LOCATION";
             public const string AccessFineLocation = "android.permission.ACCESS_FINE_LOCATION";
             public const string Camera = "android.permission.CAMERA";
-            public const string CallPhone = "android.permission.CALL_PHONE";
         }
     }
 
@@ -37,9 +36,9 @@ namespace Android
 namespace Android.Content
 {
     [Flags]
-    public enum ActivityFlags { SingleTop = 0x20000000, NewTask = 0x10000000, ClearTop = 0x04000000, NoAnimation = 0x00010000, ClearTask = 0x00008000 }
+    public enum ActivityFlags { SingleTop = 0x20000000, NewTask = 0x10000000, ClearTop = 0x04000000, ClearTask = 0x00008000 }
 
-    public enum FileCreationMode { Private = 0, Append = 0x8000 }
+    public enum FileCreationMode { Private = 0 }
 
     public abstract class Context : Java.Lang.Object
     {
@@ -66,7 +65,6 @@ namespace Android.Content
         public virtual ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode) => AndroidHost.GetSharedPreferences(name);
         public virtual Java.IO.File FilesDir => AndroidHost.Folder("files");
         public virtual Java.IO.File CacheDir => AndroidHost.Folder("cache");
-        public string GetString(int resId) => Resources.GetString(resId);
     }
 
     public class ContextWrapper : Context { }
@@ -75,15 +73,10 @@ namespace Android.Content
     {
         public const string ActionView = "android.intent.action.VIEW";
         public const string ActionSend = "android.intent.action.SEND";
-        public const string ActionSendto = "android.intent.action.SENDTO";
         public const string ActionPick = "android.intent.action.PICK";
-        public const string ActionDial = "android.intent.action.DIAL";
-        public const string ActionCall = "android.intent.action.CALL";
         public const string ActionChooser = "android.intent.action.CHOOSER";
         public const string ActionMain = "android.intent.action.MAIN";
         public const string ExtraText = "android.intent.extra.TEXT";
-        public const string ExtraSubject = "android.intent.extra.SUBJECT";
-        public const string ExtraEmail = "android.intent.extra.EMAIL";
         public const string ExtraIntent = "android.intent.extra.INTENT";
         public const string ExtraTitle = "android.intent.extra.TITLE";
 
@@ -94,51 +87,34 @@ namespace Android.Content
         public Intent(Context packageContext, System.Type type) { TargetType = type; }
         public Intent(string action) { Action = action; }
         public Intent(string action, Android.Net.Uri uri) { Action = action; Data = uri; }
-        public Intent(Intent o)
-        {
-            Action = o.Action; Data = o.Data; Type = o.Type; Flags = o.Flags; TargetType = o.TargetType; ClassName = o.ClassName;
-            if (o.extras != null) extras = new Bundle(o.extras);
-        }
 
         public string Action { get; set; }
         public Android.Net.Uri Data { get; set; }
         public string Type { get; set; }
         public ActivityFlags Flags { get; set; }
-        /// <summary>Class name of the target (set by SetClassName); the host resolves it in the app assembly.</summary>
-        public string ClassName { get; private set; }
         public Bundle Extras => extras == null || extras.IsEmpty ? null : new Bundle(extras);
         private Bundle E => extras ??= new Bundle();
 
         public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
-        public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
         public Intent SetAction(string action) { Action = action; return this; }
         public Intent SetData(Android.Net.Uri data) { Data = data; return this; }
         public Intent SetType(string type) { Type = type; return this; }
         public Intent SetClass(Context packageContext, System.Type type) { TargetType = type; return this; }
-        public Intent SetClassName(Context packageContext, string className) { ClassName = className; return this; }
         public Intent PutExtra(string name, string value) { E.Put(name, value); return this; }
         public Intent PutExtra(string name, bool value) { E.Put(name, value); return this; }
         public Intent PutExtra(string name, int value) { E.Put(name, value); return this; }
-        public Intent PutExtra(string name, long value) { E.Put(name, value); return this; }
         public Intent PutExtra(string name, double value) { E.Put(name, value); return this; }
-        public Intent PutExtra(string name, float value) { E.Put(name, value); return this; }
-        public Intent PutExtra(string name, string[] value) { E.Put(name, value); return this; }
         public Intent PutExtra(string name, Intent value) { E.Put(name, value); return this; }
         public Intent PutExtras(Bundle bundle) { if (bundle != null) E.PutAll(bundle); return this; }
         public Intent PutExtras(Intent src) { if (src?.extras != null) E.PutAll(src.extras); return this; }
-        public Intent RemoveExtra(string name) { extras?.Remove(name); return this; }
-        public bool HasExtra(string name) => extras != null && extras.ContainsKey(name);
         public string GetStringExtra(string name) => extras?.GetString(name);
-        public string[] GetStringArrayExtra(string name) => extras?.Raw(name) as string[];
         public bool GetBooleanExtra(string name, bool defaultValue) => extras == null ? defaultValue : extras.GetBoolean(name, defaultValue);
         public int GetIntExtra(string name, int defaultValue) => extras == null ? defaultValue : extras.GetInt(name, defaultValue);
-        public long GetLongExtra(string name, long defaultValue) => extras == null ? defaultValue : extras.GetLong(name, defaultValue);
         public double GetDoubleExtra(string name, double defaultValue) => extras == null ? defaultValue : extras.GetDouble(name, defaultValue);
-        public float GetFloatExtra(string name, float defaultValue) => extras == null ? defaultValue : (float)extras.GetDouble(name, defaultValue);
         public static Intent CreateChooser(Intent target, string title)
             => new Intent(ActionChooser).PutExtra(ExtraIntent, target).PutExtra(ExtraTitle, title);
         public override string ToString()
-            => $"Intent {{ act={Action} dat={Data} typ={Type} cmp={TargetType?.Name ?? ClassName} extras={extras} }}";
+            => $"Intent {{ act={Action} dat={Data} typ={Type} cmp={TargetType?.Name} extras={extras} }}";
     }
 
     public class ContentResolver : Java.Lang.Object
@@ -150,13 +126,9 @@ namespace Android.Content
 
     public interface ISharedPreferences : Android.Runtime.IJavaObject
     {
-        IDictionary<string, object> All { get; }
-        bool Contains(string key);
         string GetString(string key, string defValue);
         bool GetBoolean(string key, bool defValue);
         int GetInt(string key, int defValue);
-        long GetLong(string key, long defValue);
-        float GetFloat(string key, float defValue);
         ISharedPreferencesEditor Edit();
     }
 
@@ -165,19 +137,11 @@ namespace Android.Content
         ISharedPreferencesEditor PutString(string key, string value);
         ISharedPreferencesEditor PutBoolean(string key, bool value);
         ISharedPreferencesEditor PutInt(string key, int value);
-        ISharedPreferencesEditor PutLong(string key, long value);
-        ISharedPreferencesEditor PutFloat(string key, float value);
         ISharedPreferencesEditor Remove(string key);
-        ISharedPreferencesEditor Clear();
         bool Commit();
-        void Apply();
     }
 
-    public interface IDialogInterface : Android.Runtime.IJavaObject
-    {
-        void Dismiss();
-        void Cancel();
-    }
+    public interface IDialogInterface : Android.Runtime.IJavaObject { }
 
     /// <summary>One preference file, kept as JSON in DataDir/shared_prefs/&lt;name&gt;.json (edits apply at once, Commit/Apply write the file).</summary>
     internal sealed class SharedPreferences : Java.Lang.Object, ISharedPreferences, ISharedPreferencesEditor
@@ -204,22 +168,14 @@ namespace Android.Content
         private T Get<T>(string key, T def, Func<object, T> conv) { lock (map) return map.TryGetValue(key, out var v) && v != null ? conv(v) : def; }
         private ISharedPreferencesEditor Put(string key, object value) { lock (map) map[key] = value; return this; }
 
-        public IDictionary<string, object> All { get { lock (map) return new Dictionary<string, object>(map); } }
-        public bool Contains(string key) { lock (map) return map.ContainsKey(key); }
         public string GetString(string key, string defValue) => Get(key, defValue, v => v as string ?? defValue);
         public bool GetBoolean(string key, bool defValue) => Get(key, defValue, v => v is bool b ? b : defValue);
         public int GetInt(string key, int defValue) => Get(key, defValue, v => Convert.ToInt32(v));
-        public long GetLong(string key, long defValue) => Get(key, defValue, v => Convert.ToInt64(v));
-        public float GetFloat(string key, float defValue) => Get(key, defValue, v => Convert.ToSingle(v));
         public ISharedPreferencesEditor Edit() => this;
         public ISharedPreferencesEditor PutString(string key, string value) => Put(key, value);
         public ISharedPreferencesEditor PutBoolean(string key, bool value) => Put(key, value);
         public ISharedPreferencesEditor PutInt(string key, int value) => Put(key, value);
-        public ISharedPreferencesEditor PutLong(string key, long value) => Put(key, value);
-        public ISharedPreferencesEditor PutFloat(string key, float value) => Put(key, value);
         public ISharedPreferencesEditor Remove(string key) { lock (map) map.Remove(key); return this; }
-        public ISharedPreferencesEditor Clear() { lock (map) map.Clear(); return this; }
-        public void Apply() => Commit();
         public bool Commit()
         {
             lock (map)
@@ -235,21 +191,19 @@ namespace Android.Content
 namespace Android.Content.PM
 {
     public class ActivityInfo : Java.Lang.Object { }
-    public enum LaunchMode { Multiple = 0, SingleTop = 1, SingleTask = 2, SingleInstance = 3 }
-    public enum ScreenOrientation { Unspecified = -1, Landscape = 0, Portrait = 1 }
+    public enum LaunchMode { SingleTop = 1 }
+    public enum ScreenOrientation { Portrait = 1 }
     public enum Permission { Granted = 0, Denied = -1 }
 
     public class PackageInfo : Java.Lang.Object
     {
         public string VersionName { get; set; }
-        public int VersionCode { get; set; }
-        public string PackageName { get; set; }
     }
 
     public class PackageManager : Java.Lang.Object
     {
         public virtual PackageInfo GetPackageInfo(string packageName, int flags)
-            => new PackageInfo { PackageName = packageName, VersionName = AndroidHost.VersionName, VersionCode = AndroidHost.VersionCode };
+            => new PackageInfo { VersionName = AndroidHost.VersionName };
     }
 }
 
@@ -262,20 +216,17 @@ namespace Android.Content.Res
 
         public virtual Android.Util.DisplayMetrics DisplayMetrics { get; } = new Android.Util.DisplayMetrics();
         public virtual Android.Graphics.Color GetColor(int id) => AndroidHost.Res.Color(id);
-        public virtual Android.Graphics.Color GetColor(int id, Theme theme) => GetColor(id);
-        public virtual Android.Graphics.Drawables.Drawable GetDrawable(int id) => new Android.Graphics.Drawables.ResourceDrawable(id);
+        public virtual Android.Graphics.Drawables.Drawable GetDrawable(int id) => new Android.Graphics.Drawables.ResourceDrawable();
         public virtual Android.Graphics.Drawables.Drawable GetDrawable(int id, Theme theme) => GetDrawable(id);
         public virtual float GetDimension(int id) => AndroidHost.Res.Dimension(id);
         public virtual int GetDimensionPixelSize(int id) => (int)Math.Round(GetDimension(id));
         public virtual int GetIdentifier(string name, string defType, string defPackage) => AndroidHost.Res.Identifier(name, defType, defPackage);
-        public virtual string GetString(int id) => AndroidHost.Res.String(id);
     }
 
     public class ColorStateList : Java.Lang.Object
     {
         public ColorStateList(Android.Graphics.Color color) { DefaultColor = color.ToArgb(); }
         public int DefaultColor { get; }
-        public static ColorStateList ValueOf(Android.Graphics.Color color) => new ColorStateList(color);
     }
 }
 
@@ -284,17 +235,14 @@ namespace Android.Net
     public class Uri : Java.Lang.Object
     {
         private readonly string text;
-        protected Uri() { }
         private Uri(string text) { this.text = text; }
         public static Uri Parse(string uriString) => new Uri(uriString);
-        public string Scheme { get { int i = text?.IndexOf(':') ?? -1; return i > 0 ? text.Substring(0, i) : null; } }
         public override string ToString() => text;
     }
 
     public class NetworkInfo : Java.Lang.Object
     {
         public bool IsConnected => true;
-        public bool IsConnectedOrConnecting => true;
     }
 
     public class ConnectivityManager : Java.Lang.Object
@@ -309,20 +257,16 @@ namespace Android.Database
     {
         int Count { get; }
         bool MoveToFirst();
-        bool MoveToNext();
         int GetColumnIndexOrThrow(string columnName);
         string GetString(int columnIndex);
-        void Close();
     }
 
     internal sealed class EmptyCursor : Java.Lang.Object, ICursor
     {
         public int Count => 0;
         public bool MoveToFirst() => false;
-        public bool MoveToNext() => false;
         public int GetColumnIndexOrThrow(string columnName) => throw new ArgumentException("column '" + columnName + "' does not exist");
         public string GetString(int columnIndex) => null;
-        public void Close() { }
     }
 }
 

@@ -264,7 +264,6 @@ namespace Android.App
 
         internal static string PackageName { get; private set; } = "com.deliverymobile";
         internal static string VersionName { get; private set; } = "1.0";
-        internal static int VersionCode { get; private set; } = 1;
 
         private static void ReadManifest(string path)
         {
@@ -273,7 +272,6 @@ namespace Android.App
             XNamespace android = "http://schemas.android.com/apk/res/android";
             PackageName = (string)root.Attribute("package") ?? PackageName;
             VersionName = (string)root.Attribute(android + "versionName") ?? VersionName;
-            VersionCode = int.TryParse((string)root.Attribute(android + "versionCode"), out var code) ? code : VersionCode;
         }
 
         internal static Java.IO.File Folder(string name)
@@ -283,20 +281,18 @@ namespace Android.App
             return new Java.IO.File(path);
         }
 
-        /// <summary>The app's activity an intent names (by type, class name or intent-filter action); null for an outside app.</summary>
+        /// <summary>The app's activity an intent names (by type or intent-filter action); null for an outside app.</summary>
         internal static Type ResolveActivity(Intent intent)
         {
             if (intent.TargetType != null) return intent.TargetType;
             var types = app?.GetTypes().Where(t => typeof(Activity).IsAssignableFrom(t) && !t.IsAbstract) ?? Enumerable.Empty<Type>();
-            if (intent.ClassName != null)
-                return types.FirstOrDefault(t => t.FullName == intent.ClassName || t.Name == intent.ClassName.Split('.').Last());
             if (intent.Action != null && intent.Data == null)
                 return types.FirstOrDefault(t => t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(intent.Action)));
             return null;
         }
 
         internal static bool SameIntent(Intent a, Intent b)
-            => a != null && b != null && a.TargetType == b.TargetType && a.ClassName == b.ClassName && a.Action == b.Action && a.Data?.ToString() == b.Data?.ToString();
+            => a != null && b != null && a.TargetType == b.TargetType && a.Action == b.Action && a.Data?.ToString() == b.Data?.ToString();
 
         internal static Activity CreateActivity(Type type, Intent intent)
         {
@@ -440,7 +436,7 @@ namespace Android.App
             if (tag == "fragment") return BuildFragment(context, e, parent);
 
             var type = ViewType(tag == "view" ? (string)e.Attribute("class") : tag) ?? throw new InvalidOperationException("No view class for <" + tag + ">");
-            var attrs = new AttributeSet(e);
+            var attrs = new AttributeSet();
             var ctor2 = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { typeof(Context), typeof(IAttributeSet) }, null);
             view = ctor2 != null ? (View)ctor2.Invoke(new object[] { context, attrs }) : (View)Activator.CreateInstance(type, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { context }, null);
             ApplyAttributes(view, e, parent);
@@ -470,7 +466,7 @@ namespace Android.App
             int w = Size(Attr("layout_width")), h = Size(Attr("layout_height"));
             view.LayoutParameters = parent switch
             {
-                LinearLayout => new LinearLayout.LayoutParams(w, h) { Weight = float.TryParse(Attr("layout_weight"), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var wt) ? wt : 0 },
+                LinearLayout => new LinearLayout.LayoutParams(w, h),
                 RelativeLayout => new RelativeLayout.LayoutParams(w, h),
                 FrameLayout => new FrameLayout.LayoutParams(w, h),
                 _ => new ViewGroup.MarginLayoutParams(w, h),
@@ -538,12 +534,7 @@ namespace Android.App
             try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); }
         }
 
-        private sealed class AttributeSet : Java.Lang.Object, IAttributeSet
-        {
-            private readonly XElement element;
-            public AttributeSet(XElement element) { this.element = element; }
-            public string GetAttributeValue(string namespaceUri, string name) => (string)element.Attribute(XName.Get(name, namespaceUri ?? ""));
-        }
+        private sealed class AttributeSet : Java.Lang.Object, IAttributeSet { }
 
         #endregion
     }
@@ -619,7 +610,6 @@ namespace Android.App
         }
 
         public string StringValue(string name) => Value("string", name);
-        public string String(int id) => StringValue(Name("String", id) ?? "") ?? "";
         public Android.Graphics.Color Color(int id)
         {
             var v = Value("color", Name("Color", id) ?? "");

@@ -17,46 +17,34 @@ namespace Android.Views
     public class ContextThemeWrapper : ContextWrapper { }
 
     public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
-    public enum DescendantFocusability { BeforeDescendants = 0x20000, AfterDescendants = 0x40000, BlockDescendants = 0x60000 }
-    [Flags] public enum GravityFlags { NoGravity = 0, CenterHorizontal = 1, Left = 3, Right = 5, CenterVertical = 16, Center = 17, Top = 48, Bottom = 80, Start = 0x800003, End = 0x800005, FillHorizontal = 7, FillVertical = 112, Fill = 119 }
-    [Flags] public enum StatusBarVisibility { Visible = 0, Hidden = 1 }
-    [Flags] public enum SystemUiFlags { Visible = 0, LowProfile = 1, HideNavigation = 2, Fullscreen = 4, LayoutStable = 256, LayoutFullscreen = 1024, LightStatusBar = 8192 }
+    public enum DescendantFocusability { BeforeDescendants = 0x20000, BlockDescendants = 0x60000 }
+    [Flags] public enum GravityFlags { CenterHorizontal = 1, Left = 3, Right = 5, CenterVertical = 16, Center = 17, Top = 48, Bottom = 80 }
+    [Flags] public enum StatusBarVisibility { Visible = 0 }
+    [Flags] public enum SystemUiFlags { LightStatusBar = 8192 }
     public enum WindowFeatures { NoTitle = 1 }
-    [Flags] public enum WindowManagerFlags { KeepScreenOn = 128, LayoutNoLimits = 512, Fullscreen = 1024, TranslucentStatus = 0x04000000, DrawsSystemBarBackgrounds = unchecked((int)0x80000000) }
-    [Flags] public enum SoftInput { StateHidden = 2, StateVisible = 4, AdjustResize = 16, AdjustPan = 32 }
-    public enum Keycode { Back = 4, Enter = 66, Menu = 82 }
+    [Flags] public enum WindowManagerFlags { TranslucentStatus = 0x04000000, DrawsSystemBarBackgrounds = unchecked((int)0x80000000) }
+    public enum Keycode { Back = 4 }
     public enum KeyEventActions { Down = 0, Up = 1 }
-    public enum MotionEventActions { Down = 0, Up = 1, Move = 2, Cancel = 3 }
+    public enum MotionEventActions { Down = 0, Up = 1, Cancel = 3 }
 
     public class KeyEvent : Java.Lang.Object
     {
-        public KeyEvent(KeyEventActions action, Keycode code) { Action = action; KeyCode = code; }
-        public KeyEventActions Action { get; }
-        public Keycode KeyCode { get; }
+        public KeyEvent(KeyEventActions action, Keycode code) { }
     }
 
     public sealed class MotionEvent : Java.Lang.Object
     {
         private MotionEvent() { }
-        public MotionEventActions Action { get; private set; }
-        public float X { get; private set; }
-        public float Y { get; private set; }
-        public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState)
-            => new MotionEvent { Action = action, X = x, Y = y };
+        public MotionEventActions Action { get; }
     }
 
-    public interface IViewParent : IJavaObject
-    {
-        IViewParent Parent { get; }
-    }
+    public interface IViewParent : IJavaObject { }
 
     public class View : Java.Lang.Object
     {
         public const int NoId = -1;
-        private IOnTouchListener touchListener;
 
         public View(Context context) { Context = context; }
-        public View(Context context, IAttributeSet attrs) : this(context) { }
 
         public Context Context { get; }
         public Resources Resources => Context?.Resources ?? Resources.System;
@@ -65,8 +53,6 @@ namespace Android.Views
         public virtual ViewStates Visibility { get; set; }
         public virtual bool Enabled { get; set; } = true;
         public virtual bool Selected { get; set; }
-        public virtual bool Focusable { get; set; } = true;
-        public virtual bool Clickable { get; set; }
         public virtual float Alpha { get; set; } = 1;
         public virtual Drawable Background { get; set; }
         public virtual ViewGroup.LayoutParams LayoutParameters { get; set; }
@@ -75,11 +61,6 @@ namespace Android.Views
         public int Top { get; set; }
         public int ScrollX { get; private set; }
         public int ScrollY { get; private set; }
-        public int PaddingLeft { get; private set; }
-        public int PaddingTop { get; private set; }
-        public int PaddingRight { get; private set; }
-        public int PaddingBottom { get; private set; }
-        public Animation Animation { get; private set; }
         public bool IsFocused { get; private set; }
         public virtual bool HasFocus => FindFocus() != null;
         public Android.OS.IBinder WindowToken => null;
@@ -92,7 +73,6 @@ namespace Android.Views
         public event EventHandler Click;
         public event EventHandler<LongClickEventArgs> LongClick;
         public event EventHandler<FocusChangeEventArgs> FocusChange;
-        public event EventHandler<TouchEventArgs> Touch;
         /// <summary>What a click does when the app has set no Click handler (a tab indicator selects its tab).</summary>
         internal Action ClickFallback;
 
@@ -111,15 +91,8 @@ namespace Android.Views
             return e.Handled;
         }
 
-        /// <summary>A touch goes to the OnTouchListener / Touch handlers, then to OnTouchEvent.</summary>
-        public virtual bool DispatchTouchEvent(MotionEvent e)
-        {
-            if (touchListener != null && touchListener.OnTouch(this, e)) return true;
-            if (Touch != null) { var a = new TouchEventArgs(true, e); Touch(this, a); if (a.Handled) return true; }
-            return OnTouchEvent(e);
-        }
         public virtual bool OnTouchEvent(MotionEvent e) => false;
-        public void SetOnTouchListener(IOnTouchListener listener) { touchListener = listener; }
+        public void SetOnTouchListener(IOnTouchListener listener) { }
 
         public View FindViewById(int id) => FindViewTraversal(id);
         public T FindViewById<T>(int id) where T : View => (T)FindViewTraversal(id);
@@ -156,15 +129,13 @@ namespace Android.Views
 
         /// <summary>Nothing is measured: the measured size is the size of Width/Height.</summary>
         public void Measure(int widthMeasureSpec, int heightMeasureSpec) { }
-        public int MeasuredWidth => Width;
         public int MeasuredHeight => Height;
         public virtual void RequestLayout() { }
-        public void Invalidate() { }
         public virtual void SetBackgroundColor(Color color) { Background = new ColorDrawable(color); }
-        public virtual void SetBackgroundResource(int resid) { Background = new ResourceDrawable(resid); }
-        public virtual void SetPadding(int left, int top, int right, int bottom) { PaddingLeft = left; PaddingTop = top; PaddingRight = right; PaddingBottom = bottom; }
-        public void StartAnimation(Animation animation) { Animation = animation; }
-        public void ClearAnimation() { Animation = null; }
+        public virtual void SetBackgroundResource(int resid) { Background = new ResourceDrawable(); }
+        public virtual void SetPadding(int left, int top, int right, int bottom) { }
+        public void StartAnimation(Animation animation) { }
+        public void ClearAnimation() { }
 
         public class FocusChangeEventArgs : EventArgs
         {
@@ -178,17 +149,7 @@ namespace Android.Views
             public bool Handled { get; set; }
         }
 
-        public class TouchEventArgs : EventArgs
-        {
-            public TouchEventArgs(bool handled, MotionEvent e) { Handled = handled; Event = e; }
-            public bool Handled { get; set; }
-            public MotionEvent Event { get; }
-        }
-
-        public interface IOnTouchListener : IJavaObject
-        {
-            bool OnTouch(View v, MotionEvent e);
-        }
+        public interface IOnTouchListener : IJavaObject { }
     }
 
     public abstract class ViewGroup : View, IViewParent
@@ -198,11 +159,9 @@ namespace Android.Views
         protected ViewGroup(Context context) : base(context) { }
         protected ViewGroup(Context context, IAttributeSet attrs) : base(context) { }
 
-        IViewParent IViewParent.Parent => Parent;
         public int ChildCount => children.Count;
         public DescendantFocusability DescendantFocusability { get; set; } = DescendantFocusability.BeforeDescendants;
         public View GetChildAt(int index) => index >= 0 && index < children.Count ? children[index] : null;
-        public int IndexOfChild(View child) => children.IndexOf(child);
 
         public virtual void AddView(View child) => AddView(child, -1);
         public virtual void AddView(View child, int index) => AddView(child, index, child.LayoutParameters ?? GenerateDefaultLayoutParams());
@@ -231,7 +190,6 @@ namespace Android.Views
         public class LayoutParams : Java.Lang.Object
         {
             public const int MatchParent = -1;
-            public const int FillParent = -1;
             public const int WrapContent = -2;
             public LayoutParams(int width, int height) { Width = width; Height = height; }
             public LayoutParams(LayoutParams source) { Width = source.Width; Height = source.Height; }
@@ -257,35 +215,22 @@ namespace Android.Views
     public class WindowManagerLayoutParams : ViewGroup.LayoutParams
     {
         public WindowManagerLayoutParams() : base(MatchParent, MatchParent) { }
-        public GravityFlags Gravity { get; set; }
-        public float DimAmount { get; set; }
-        public int X { get; set; }
-        public int Y { get; set; }
-        public int WindowAnimations { get; set; }
     }
 
-    /// <summary>An activity's or a dialog's window: DecorView holds the content; the rest is kept as values.</summary>
+    /// <summary>An activity's or a dialog's window: DecorView holds the content; the rest is ignored.</summary>
     public class Window : Java.Lang.Object
     {
-        internal Window(Context context) { Context = context; DecorView = new Android.Widget.FrameLayout(context); }
-        public Context Context { get; }
+        internal Window(Context context) { DecorView = new Android.Widget.FrameLayout(context); }
         public View DecorView { get; }
         public WindowManagerLayoutParams Attributes { get; set; } = new WindowManagerLayoutParams();
-        public View CurrentFocus => DecorView.FindFocus();
-        public WindowManagerFlags Flags { get; private set; }
-        public Color StatusBarColor { get; private set; }
-        public Drawable BackgroundDrawable { get; private set; }
 
-        public void SetBackgroundDrawable(Drawable drawable) { BackgroundDrawable = drawable; }
-        public virtual void SetBackgroundDrawableResource(int resId) { BackgroundDrawable = new ResourceDrawable(resId); }
-        public void SetGravity(GravityFlags gravity) { Attributes.Gravity = gravity; }
-        public void SetStatusBarColor(Color color) { StatusBarColor = color; }
+        public void SetBackgroundDrawable(Drawable drawable) { }
+        public virtual void SetBackgroundDrawableResource(int resId) { }
+        public void SetGravity(GravityFlags gravity) { }
+        public void SetStatusBarColor(Color color) { }
         public bool RequestFeature(WindowFeatures featureId) => true;
         public virtual void SetLayout(int width, int height) { Attributes.Width = width; Attributes.Height = height; }
-        public void AddFlags(WindowManagerFlags flags) { Flags |= flags; }
-        public void ClearFlags(WindowManagerFlags flags) { Flags &= ~flags; }
-        public void SetFlags(WindowManagerFlags flags, WindowManagerFlags mask) { Flags = (Flags & ~mask) | (flags & mask); }
-        public void SetSoftInputMode(SoftInput mode) { }
+        public void AddFlags(WindowManagerFlags flags) { }
     }
 
     public abstract class LayoutInflater : Java.Lang.Object
@@ -301,38 +246,33 @@ namespace Android.Views
 
 namespace Android.Views.Animations
 {
-    /// <summary>Animations are kept as values (the resource id they came from); nothing moves.</summary>
+    /// <summary>Animations are accepted; nothing moves.</summary>
     public abstract class Animation : Java.Lang.Object
     {
         public virtual long Duration { get; set; }
-        public bool FillAfter { get; set; }
-        public int ResourceId { get; internal set; }
     }
 
     public class AlphaAnimation : Animation
     {
-        public AlphaAnimation(float fromAlpha, float toAlpha) { FromAlpha = fromAlpha; ToAlpha = toAlpha; }
-        public float FromAlpha { get; }
-        public float ToAlpha { get; }
+        public AlphaAnimation(float fromAlpha, float toAlpha) { }
     }
 
     public class AnimationUtils
     {
         private sealed class ResourceAnimation : Animation { }
         // Any id loads, known or not (ProductSearchForm.cs passes a literal attr id).
-        public static Animation LoadAnimation(Context context, int id) => new ResourceAnimation { ResourceId = id };
+        public static Animation LoadAnimation(Context context, int id) => new ResourceAnimation();
     }
 }
 
 namespace Android.Views.InputMethods
 {
-    [Flags] public enum HideSoftInputFlags { None = 0, ImplicitOnly = 1, NotAlways = 2 }
+    [Flags] public enum HideSoftInputFlags { None = 0, ImplicitOnly = 1 }
     [Flags] public enum ShowFlags { Implicit = 1, Forced = 2 }
 
     /// <summary>There is no soft keyboard on the stand-in device; calls are accepted and do nothing.</summary>
     public class InputMethodManager : Java.Lang.Object
     {
-        public bool IsActive => false;
         public bool HideSoftInputFromWindow(Android.OS.IBinder windowToken, HideSoftInputFlags flags) => true;
         public bool ShowSoftInput(View view, ShowFlags flags) => true;
         public void ToggleSoftInput(ShowFlags showFlags, HideSoftInputFlags hideFlags) { }

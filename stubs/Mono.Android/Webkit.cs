@@ -14,19 +14,12 @@ using Android.Views;
 
 namespace Android.Webkit
 {
-    public enum ClientError { Unknown = -1, HostLookup = -2, Connect = -6, Timeout = -8, Io = -7 }
-    public enum CacheModes { Default = -1, NoCache = 2 }
+    public enum ClientError { Connect = -6 }
 
     public class WebSettings : Java.Lang.Object
     {
         public bool JavaScriptEnabled { get; set; }
         public bool DomStorageEnabled { get; set; }
-        public bool LoadWithOverviewMode { get; set; }
-        public bool UseWideViewPort { get; set; }
-        public bool BuiltInZoomControls { get; set; }
-        public bool DisplayZoomControls { get; set; }
-        public bool JavaScriptCanOpenWindowsAutomatically { get; set; }
-        public CacheModes CacheMode { get; set; }
         public string UserAgentString { get; set; } = "Mozilla/5.0 (Linux; Android 9) AppleWebKit/537.36 (KHTML, like Gecko) Mobile Safari/537.36";
     }
 
@@ -38,8 +31,6 @@ namespace Android.Webkit
         public virtual void OnReceivedError(WebView view, ClientError errorCode, string description, string failingUrl) { }
     }
 
-    public class WebChromeClient : Java.Lang.Object { }
-
     public class WebView : View
     {
         private WebViewClient client = new WebViewClient();
@@ -48,49 +39,30 @@ namespace Android.Webkit
         private readonly List<string> history = new List<string>();
 
         public WebView(Context context) : base(context) { }
-        public WebView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public WebSettings Settings { get; } = new WebSettings();
         /// <summary>The address of the page shown (or being loaded).</summary>
         public string Url { get; private set; }
-        public string Title { get; private set; }
-        /// <summary>The body of the last page received.</summary>
-        public string Content { get; private set; }
         public void SetWebViewClient(WebViewClient client) { this.client = client ?? new WebViewClient(); }
-        public void SetWebChromeClient(WebChromeClient client) { }
 
-        public void LoadUrl(string url) => Load(url, null, null, false);
-        public void LoadUrl(string url, IDictionary<string, string> additionalHttpHeaders) => Load(url, null, additionalHttpHeaders, false);
+        public void LoadUrl(string url) => Load(url, null);
         /// <summary>POSTs postData (form-encoded) to url.</summary>
-        public void PostUrl(string url, byte[] postData) => Load(url, postData, null, false);
-        public void LoadData(string data, string mimeType, string encoding) => LoadDataWithBaseURL(null, data, mimeType, encoding, null);
-        public void LoadDataWithBaseURL(string baseUrl, string data, string mimeType, string encoding, string historyUrl)
-        {
-            StopLoading();
-            Url = baseUrl ?? "about:blank";
-            Content = data;
-            var url = Url;
-            AndroidHost.Post(() => { client.OnPageStarted(this, url, null); client.OnPageFinished(this, url); });
-        }
+        public void PostUrl(string url, byte[] postData) => Load(url, postData);
         public void StopLoading() { loading?.Cancel(); loading = null; }
-        public void Reload() { if (Url != null) Load(Url, null, null, true); }
         public bool CanGoBack() => history.Count > 1;
         public void GoBack() { if (CanGoBack()) { history.RemoveAt(history.Count - 1); var u = history.Last(); history.RemoveAt(history.Count - 1); LoadUrl(u); } }
-        public void ClearHistory() => history.Clear();
-        public void ClearCache(bool includeDiskFiles) { }
-        public void EvaluateJavascript(string script, Java.Lang.Object resultCallback) { }
 
-        private void Load(string url, byte[] postData, IDictionary<string, string> headers, bool reload)
+        private void Load(string url, byte[] postData)
         {
             StopLoading();
             var cts = loading = new CancellationTokenSource();
             Url = url;
-            Task.Run(() => LoadAsync(url, postData, headers, cts.Token));
+            Task.Run(() => LoadAsync(url, postData, cts.Token));
         }
 
         private void OnUi(CancellationToken token, Action action) => AndroidHost.Post(() => { if (!token.IsCancellationRequested) action(); });
 
-        private async Task LoadAsync(string url, byte[] postData, IDictionary<string, string> headers, CancellationToken token)
+        private async Task LoadAsync(string url, byte[] postData, CancellationToken token)
         {
             using var http = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false, CookieContainer = cookies }) { Timeout = TimeSpan.FromSeconds(60) };
             http.DefaultRequestHeaders.TryAddWithoutValidation("User-Agent", Settings.UserAgentString);
@@ -104,7 +76,6 @@ namespace Android.Webkit
                 {
                     var request = new HttpRequestMessage(postData != null ? HttpMethod.Post : HttpMethod.Get, current);
                     if (postData != null) request.Content = new ByteArrayContent(postData) { Headers = { { "Content-Type", "application/x-www-form-urlencoded" } } };
-                    foreach (var h in headers ?? new Dictionary<string, string>()) request.Headers.TryAddWithoutValidation(h.Key, h.Value);
                     response = await http.SendAsync(request, token);
                 }
                 catch (Exception e) when (!token.IsCancellationRequested)
@@ -130,13 +101,10 @@ namespace Android.Webkit
                     current = next;
                     continue;
                 }
-                var body = await response.Content.ReadAsStringAsync(token);
                 var final = current;
                 OnUi(token, () =>
                 {
                     Url = final;
-                    Content = body;
-                    Title = System.Text.RegularExpressions.Regex.Match(body, "<title>(.*?)</title>", System.Text.RegularExpressions.RegexOptions.Singleline | System.Text.RegularExpressions.RegexOptions.IgnoreCase).Groups[1].Value;
                     history.Add(final);
                     client.OnPageFinished(this, final);
                 });

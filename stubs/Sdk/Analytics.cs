@@ -22,8 +22,7 @@ namespace YandexMetricaPCL
 
     public class YandexMetricaConfig
     {
-        public YandexMetricaConfig(string apiKey) { ApiKey = apiKey; }
-        public string ApiKey { get; }
+        public YandexMetricaConfig(string apiKey) { }
     }
 }
 
@@ -55,13 +54,8 @@ namespace Com.Appsflyer
         public static AppsFlyerLib Instance { get; } = new AppsFlyerLib();
 
         public readonly List<(string Name, IDictionary<string, string> Params)> Events = new();
-        public string DevKey { get; private set; }
 
-        public virtual AppsFlyerLib Init(string devKey, IAppsFlyerConversionListener listener, Context context)
-        {
-            DevKey = devKey;
-            return this;
-        }
+        public virtual AppsFlyerLib Init(string devKey, IAppsFlyerConversionListener listener, Context context) => this;
 
         public virtual void AnonymizeUser(bool anonymize) { }
         public virtual void Start(Context context, string devKey) { }

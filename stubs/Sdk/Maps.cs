@@ -1,5 +1,5 @@
-// Stand-in for Google Play services maps (Android.Gms.Maps, .Model) and their availability check
-// (Android.Gms.Common): a map that keeps its camera position and calls OnMapReady; nothing is drawn.
+// Stand-in for Google Play services maps (Android.Gms.Maps, .Model): a map that keeps its camera
+// position and calls OnMapReady; nothing is drawn.
 // The projection answers the camera's target for any screen point.
 using System;
 using Android.App;
@@ -43,7 +43,6 @@ namespace Android.Gms.Maps
 
         public class CameraMoveStartedEventArgs : EventArgs
         {
-            public CameraMoveStartedEventArgs(int reason) { Reason = reason; }
             public int Reason { get; }
         }
 
@@ -108,20 +107,5 @@ namespace Android.Gms.Maps.Model
             public Builder Tilt(float tilt) { position.Tilt = tilt; return this; }
             public CameraPosition Build() => new CameraPosition { Target = position.Target, Zoom = position.Zoom, Tilt = position.Tilt };
         }
-    }
-}
-
-namespace Android.Gms.Common
-{
-    /// <summary>Google Play services are present on this device (the map above is theirs).</summary>
-    public class GoogleApiAvailability
-    {
-        public static GoogleApiAvailability Instance { get; } = new GoogleApiAvailability();
-        public virtual int IsGooglePlayServicesAvailable(Android.Content.Context context) => ConnectionResult.Success;
-    }
-
-    public sealed class ConnectionResult
-    {
-        public const int Success = 0;
     }
 }

@@ -2,7 +2,6 @@
 using System;
 using Android.Content;
 using Android.Runtime;
-using Android.Util;
 using Android.Widget;
 
 namespace ImageViews.Photo
@@ -11,7 +10,6 @@ namespace ImageViews.Photo
     public class PhotoView : ImageView
     {
         public PhotoView(Context context) : base(context) { }
-        public PhotoView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public float MinimumScale { get; set; } = 1;
         public float MaximumScale { get; set; } = 3;

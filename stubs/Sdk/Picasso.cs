@@ -8,7 +8,6 @@ namespace Square.Picasso
 {
     public interface ITransformation : Android.Runtime.IJavaObject
     {
-        string Key { get; }
         Bitmap Transform(Bitmap source);
     }
 
