@@ -8,7 +8,7 @@ namespace DeliveryMobile
     /// An order as the server knows it (order info and order archive). Status is the server's
     /// status text, mapped by History.
     /// </summary>
-    public class OrderInfo
+    public class OrderInfo : OrderRequestCustomData
     {
         [JsonProperty("orderId")]
         public Guid OrderId { get; set; }
@@ -54,44 +54,5 @@ namespace DeliveryMobile
 
         [JsonProperty("dateSort")]
         public DateTime? DateSort { get; set; }
-
-        [JsonProperty("customCheckFirst")]
-        public string CustomCheckFirst { get; set; }
-
-        [JsonProperty("customCheckSecond")]
-        public string CustomCheckSecond { get; set; }
-
-        [JsonProperty("deliveryIntervalId")]
-        public Guid? DeliveryIntervalId { get; set; }
-
-        [JsonProperty("howTimesPeriodType")]
-        public OrderRequestCustomData.HowTimesPeriodTypeEnum HowTimesPeriodType { get; set; }
-
-        [JsonProperty("noCall")]
-        public bool NoCall { get; set; }
-
-        [JsonProperty("isSelfInside")]
-        public bool IsSelfInside { get; set; }
-
-        [JsonProperty("orderCount")]
-        public int OrderCount { get; set; }
-
-        [JsonProperty("orderDuration")]
-        public int OrderDuration { get; set; }
-
-        [JsonProperty("isChildOrder")]
-        public bool IsChildOrder { get; set; }
-
-        [JsonProperty("parentOrderNumber")]
-        public string ParentOrderNumber { get; set; }
-
-        [JsonProperty("parentOrderId")]
-        public Guid? ParentOrderId { get; set; }
-
-        [JsonProperty("isApplePay")]
-        public bool IsApplePay { get; set; }
-
-        [JsonProperty("isGooglePay")]
-        public bool IsGooglePay { get; set; }
     }
 }

@@ -8,7 +8,7 @@ namespace DeliveryMobile
     /// An order as the app sends it (order check, loyalty calculation, order creation, online
     /// payment) and keeps it in History.
     /// </summary>
-    public class OrderRequest
+    public class OrderRequest : OrderRequestCustomData
     {
         [JsonProperty("restaurantId")]
         public string RestaurantId { get; set; }
@@ -42,45 +42,6 @@ namespace DeliveryMobile
 
         [JsonProperty("bonus")]
         public decimal Bonus { get; set; }
-
-        [JsonProperty("customCheckFirst")]
-        public string CustomCheckFirst { get; set; }
-
-        [JsonProperty("customCheckSecond")]
-        public string CustomCheckSecond { get; set; }
-
-        [JsonProperty("deliveryIntervalId")]
-        public Guid? DeliveryIntervalId { get; set; }
-
-        [JsonProperty("howTimesPeriodType")]
-        public OrderRequestCustomData.HowTimesPeriodTypeEnum HowTimesPeriodType { get; set; }
-
-        [JsonProperty("noCall")]
-        public bool NoCall { get; set; }
-
-        [JsonProperty("isSelfInside")]
-        public bool IsSelfInside { get; set; }
-
-        [JsonProperty("orderCount")]
-        public int OrderCount { get; set; }
-
-        [JsonProperty("orderDuration")]
-        public int OrderDuration { get; set; }
-
-        [JsonProperty("isChildOrder")]
-        public bool IsChildOrder { get; set; }
-
-        [JsonProperty("parentOrderNumber")]
-        public string ParentOrderNumber { get; set; }
-
-        [JsonProperty("parentOrderId")]
-        public Guid? ParentOrderId { get; set; }
-
-        [JsonProperty("isApplePay")]
-        public bool IsApplePay { get; set; }
-
-        [JsonProperty("isGooglePay")]
-        public bool IsGooglePay { get; set; }
 
         [JsonProperty("isOnlinePayConfirmed")]
         public bool IsOnlinePayConfirmed { get; set; }
