@@ -242,7 +242,7 @@ namespace DeliveryMobile
 
             DatabaseHelper.ClearBasket();
             AppSettings.PromoCode = null;
-            AppDelegate.Sender?.RaiseEventChangeBasket(null, null);
+            this.RaiseEventChangeBasket(null);
 
             ShowComplete(orderInfo);
         }

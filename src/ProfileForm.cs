@@ -327,7 +327,7 @@ namespace DeliveryMobile
                     TabHostForm.SaveProfile(new ApiDeliveryWorker.Bonus.GetCustomerResponse()
                     {
                         Name = eName.Text,
-                        Email = email,
+                        Email = eEmail.Text.Trim(),
                         Birthday = dtmBirthday,
                         ShouldReceivePromoActionsInfo = isPush,
                         Cards = cardList,

@@ -67,12 +67,14 @@ namespace DeliveryServer
 
             var orderRequest = r["orderRequest"] ?? r["order"];
             var order = At(orderRequest, "order");
+            // What the app asks to pay by card: its payment item of the online pay type.
+            var online = (At(order, "paymentItems") as JArray)?.FirstOrDefault(i => Str(At(i, "paymentType"), "code") == Str(Config, "onlinePayTypeCode"));
             var p = new Payment
             {
                 Gateway = gateway,
                 Id = Guid.NewGuid().ToString(),
                 OrderExId = Norm(Str(order, "externalId") ?? Str(r, "orderNumber")),
-                Sum = r["sum"] != null ? Dec(r, "sum") : r["amount"] != null ? Dec(r, "amount") : Dec(order, "fullSum")
+                Sum = r["sum"] != null ? Dec(r, "sum") : r["amount"] != null ? Dec(r, "amount") : online != null ? Dec(online, "sum") : Dec(order, "fullSum")
             };
             if (gateway == "rfi" && string.IsNullOrEmpty(Str(r, "cardHashEncrypt")))
                 return new { errorCode = 2, errorMessage = "Проверьте данные карты" };

@@ -1,6 +1,7 @@
 // Stand-in of the delivery server: the program that runs it on 127.0.0.1 until it is stopped.
 // Usage: DeliveryServer [--port N] [--online-pay GATEWAY]   (port 5080 or the environment variable
 // DELIVERY_SERVER_PORT; GATEWAY is the config's onlinePayType: sberbank, tinkoff, alfabank, ...)
+// Its console takes the staff's command `status <order number> <status text>`, one a line.
 using System;
 using System.Threading;
 
@@ -21,6 +22,21 @@ namespace DeliveryServer
             var stop = new ManualResetEventSlim();
             Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Set(); };
             AppDomain.CurrentDomain.ProcessExit += (s, e) => stop.Set();
+            new Thread(() =>
+            {
+                string line;
+                while ((line = Console.ReadLine()) != null)
+                {
+                    var words = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+                    if (words.Length == 0) continue;
+                    if (words.Length < 3 || words[0] != "status")
+                        Console.WriteLine("usage: status <order number> <status text>");
+                    else if (server.SetStatus(words[1], words[2].Trim()))
+                        Console.WriteLine($"[order] №{words[1]} {words[2].Trim()}");
+                    else
+                        Console.WriteLine($"no order №{words[1]}");
+                }
+            }) { IsBackground = true }.Start();
             stop.Wait();
             server.Stop();
         }

@@ -105,6 +105,17 @@ namespace DeliveryServer
             }
         }
 
+        /// <summary>Sets the status of the kept order with this number, as the restaurant's staff do; false if there is none.</summary>
+        public bool SetStatus(string number, string status)
+        {
+            lock (sync)
+            {
+                var order = Orders.FirstOrDefault(o => o.Number == number);
+                if (order != null) order.Status = status;
+                return order != null;
+            }
+        }
+
         private bool IsPaid(Payment p) => paidAll || paidIds.Contains(p.Id) || (p.OrderExId != null && paidIds.Contains(p.OrderExId));
 
         public void Start()

@@ -64,6 +64,7 @@ namespace DeliveryMobile.Tests
             Assert.Equal(2, (int)customer["sex"]);
             Assert.StartsWith(DateTime.Today.AddYears(-4).ToString("yyyy-MM-dd"), (string)customer["birthday"]);
             Assert.Equal((Guid)customer["id"], AppSettings.BonusSystem.CustomerId);
+            Assert.Equal("anna@mail.example", AppSettings.BonusSystem.Email);
 
             Phone.TapRow("lvMenu", 0);
             Assert.Contains("Profile_eName \"Анна\"", Screen);

@@ -51,6 +51,10 @@ namespace DeliveryMobile.Tests
             Assert.Contains(DatabaseHelper.GetHistoryList(), h => h.OrderId == order.OrderId);
             Assert.True(AndroidHost.WaitFor(() => Server.Mails.Count == 1, 20000));
             Assert.Contains(order.Number, Server.Mails[0].Body);
+
+            Phone.Tap("btnOrderSendMain");
+            Phone.TapRow("tabs", 3);
+            Assert.DoesNotContain("Пепперони", WaitScreen("Корзина пуста"));
         }
 
         [Fact]
