@@ -967,22 +967,8 @@ namespace DeliveryMobile
                 // the full sum.
                 foreach (var product in basketList.Where(x => x.ItemType == BasketItemType.Product).ToList())
                 {
-                    var item = new OrderItem
-                    {
-                        Id = product.Product.Id,
-                        OrderItemId = product.Id,
-                        Code = product.Product.Code ?? string.Empty,
-                        Category = product.Product.Category ?? string.Empty,
-                        Name = product.Product.Name,
-                        Amount = product.Count * product.Product.WeightScale,
-                        Modifiers = product.ModifierList
-                    };
-                    // The item sum uses the terminal price times the weighted amount. For example,
-                    // Count 2 with WeightScale 0.5 gives Amount 1, and a price of 300 gives Sum
-                    // 300. FullSum instead adds up the basket's own Sum.
-                    item.Sum = product.Product.GetPriceByTerminal() * item.Amount;
-
-                    itemList.Add(item);
+                    // FullSum adds up the basket's own Sum, not the items' terminal-price sums.
+                    itemList.Add(OrderItem.FromBasket(product));
                     orderPrice += product.Sum;
                 }
             }

@@ -33,5 +33,26 @@ namespace DeliveryMobile
 
         [JsonProperty("modifiers")]
         public List<OrderItemModifier> Modifiers { get; set; }
+
+        /// <summary>
+        /// The order line of a basket product line. The sum uses the terminal price times the
+        /// weighted amount: Count 2 with WeightScale 0.5 gives Amount 1, and a price of 300 gives
+        /// Sum 300.
+        /// </summary>
+        public static OrderItem FromBasket(Basket basket)
+        {
+            var item = new OrderItem
+            {
+                Id = basket.Product.Id,
+                OrderItemId = basket.Id,
+                Code = basket.Product.Code ?? string.Empty,
+                Category = basket.Product.Category ?? string.Empty,
+                Name = basket.Product.Name,
+                Amount = basket.Count * basket.Product.WeightScale,
+                Modifiers = basket.ModifierList
+            };
+            item.Sum = basket.Product.GetPriceByTerminal() * item.Amount;
+            return item;
+        }
     }
 }

@@ -130,21 +130,7 @@ namespace DeliveryMobile
             }
 
             var basketList = DatabaseHelper.GetBasketList().Where(x => x.ItemType == BasketItemType.Product).ToList();
-            var items = basketList.Select(b =>
-            {
-                var item = new OrderItem
-                {
-                    Id = b.Product.Id,
-                    OrderItemId = b.Id,
-                    Code = b.Product.Code ?? string.Empty,
-                    Category = b.Product.Category ?? string.Empty,
-                    Name = b.Product.Name,
-                    Amount = b.Count * b.Product.WeightScale,
-                    Modifiers = b.ModifierList
-                };
-                item.Sum = b.Product.GetPriceByTerminal() * item.Amount;
-                return item;
-            }).ToList();
+            var items = basketList.Select(OrderItem.FromBasket).ToList();
 
             // The card or cash pays what the bonus wallets leave.
             decimal bonusSum = bonusList.Sum(x => x.Sum);
