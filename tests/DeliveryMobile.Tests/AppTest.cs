@@ -40,6 +40,36 @@ namespace DeliveryMobile.Tests
             return screen;
         }
 
+        /// <summary>Puts the product of this row of the first menu group in the basket.</summary>
+        protected void AddToBasket(int row = 0)
+        {
+            Phone.TapRow("tabs", 1);
+            Phone.Tap("vCard");
+            Phone.TapRow("lvProductList", row);
+            Phone.Tap("productform_btnToBasket");
+        }
+
+        /// <summary>Opens checkout from the basket tab, for pickup at the first terminal.</summary>
+        protected void CheckoutForPickup()
+        {
+            Phone.TapRow("tabs", 3);
+            Phone.Tap("btnOrder");
+            Phone.Tap("cbSelfService");
+            Phone.Tap("layoutTerminal");
+            Phone.TapRow("lvTerminalList", 0);
+        }
+
+        /// <summary>Logs in from the profile tab's menu with the SMS code the server sent, up to the profile form.</summary>
+        protected void LogInBySms(string phone)
+        {
+            Phone.TapRow("tabs", 2);
+            Phone.TapRow("lvMenu", 0);
+            Phone.Tap("btnSms");
+            Phone.Type("ePhone", phone);
+            Phone.Tap("btnNext");
+            Phone.Type("eCode", Server.Code(phone));
+        }
+
         public virtual void Dispose()
         {
             Phone?.Stop();

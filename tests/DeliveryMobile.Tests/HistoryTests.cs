@@ -16,15 +16,8 @@ namespace DeliveryMobile.Tests
 
         DeliveryServer.KeptOrder SendOrder()
         {
-            Phone.TapRow("tabs", 1);
-            Phone.Tap("vCard");
-            Phone.TapRow("lvProductList", 0);
-            Phone.Tap("productform_btnToBasket");
-            Phone.TapRow("tabs", 3);
-            Phone.Tap("btnOrder");
-            Phone.Tap("cbSelfService");
-            Phone.Tap("layoutTerminal");
-            Phone.TapRow("lvTerminalList", 0);
+            AddToBasket();
+            CheckoutForPickup();
             Phone.Type("eName", "Иван");
             Phone.Type("ePhone", "9261234567");
             Phone.Tap("btnNext");
@@ -156,12 +149,7 @@ namespace DeliveryMobile.Tests
         [Fact]
         public void LoggedInDeviceKeepsItsPushTokenOnTheServerUntilLogoutAndABalancePushRefreshesTheBonuses()
         {
-            Phone.TapRow("tabs", 2);
-            Phone.TapRow("lvMenu", 0);
-            Phone.Tap("btnSms");
-            Phone.Type("ePhone", "9990000001");
-            Phone.Tap("btnNext");
-            Phone.Type("eCode", Server.Code("9990000001"));
+            LogInBySms("9990000001");
             Phone.Tap("btnSave");
             Assert.True(AndroidHost.WaitFor(() => Server.PushTokens.ContainsKey("9990000001"), 10000));
             Assert.Equal(AppSettings.PushTokenLocal, Server.PushTokens["9990000001"]);

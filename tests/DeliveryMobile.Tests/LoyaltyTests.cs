@@ -11,12 +11,7 @@ namespace DeliveryMobile.Tests
         /// <summary>Logs in by SMS code from the profile tab's menu and saves the profile with that name.</summary>
         void Login(string phone, string name)
         {
-            Phone.TapRow("tabs", 2);
-            Phone.TapRow("lvMenu", 0);
-            Phone.Tap("btnSms");
-            Phone.Type("ePhone", phone);
-            Phone.Tap("btnNext");
-            Phone.Type("eCode", Server.Code(phone));
+            LogInBySms(phone);
             Phone.Type("Profile_eName", name);
             Phone.Tap("btnSave");
             WaitScreen("Личные данные сохранены");

@@ -106,17 +106,9 @@ namespace DeliveryMobile.Tests
         public void PromoCodeInTheBasketGivesItsDiscount()
         {
             StartApp();
-            Phone.TapRow("tabs", 1);
-            Phone.Tap("vCard");
-            Phone.TapRow("lvProductList", 0);
-            Phone.Tap("productform_btnToBasket");
+            AddToBasket();
             // The promo code is offered to a signed-in customer only.
-            Phone.TapRow("tabs", 2);
-            Phone.TapRow("lvMenu", 0);
-            Phone.Tap("btnSms");
-            Phone.Type("ePhone", "9990000001");
-            Phone.Tap("btnNext");
-            Phone.Type("eCode", Server.Code("9990000001"));
+            LogInBySms("9990000001");
             Phone.Tap("btnSave");
 
             Phone.TapRow("tabs", 3);

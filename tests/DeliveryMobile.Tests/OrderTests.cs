@@ -6,21 +6,9 @@ namespace DeliveryMobile.Tests
 {
     public class OrderTests : AppTest
     {
-        void AddToBasket(int row)
-        {
-            Phone.TapRow("tabs", 1);
-            Phone.Tap("vCard");
-            Phone.TapRow("lvProductList", row);
-            Phone.Tap("productform_btnToBasket");
-        }
-
         void CheckoutForPickup(string name, string phone)
         {
-            Phone.TapRow("tabs", 3);
-            Phone.Tap("btnOrder");
-            Phone.Tap("cbSelfService");
-            Phone.Tap("layoutTerminal");
-            Phone.TapRow("lvTerminalList", 0);
+            CheckoutForPickup();
             Phone.Type("eName", name);
             Phone.Type("ePhone", phone);
             Phone.Tap("btnNext");

@@ -24,24 +24,12 @@ namespace DeliveryMobile.Tests
                 Phone.Tap("btnSave");
                 WaitScreen("TabHostForm");
             }
+            AddToBasket();
             CheckoutForPickup();
             if (!login) { Phone.Type("eName", "Иван"); Phone.Type("ePhone", "9261234567"); }
             Phone.Tap("btnNext");
             Phone.Tap("vCard");
             Phone.Tap("btnSendOrder");
-        }
-
-        void CheckoutForPickup()
-        {
-            Phone.TapRow("tabs", 1);
-            Phone.Tap("vCard");
-            Phone.TapRow("lvProductList", 0);
-            Phone.Tap("productform_btnToBasket");
-            Phone.TapRow("tabs", 3);
-            Phone.Tap("btnOrder");
-            Phone.Tap("cbSelfService");
-            Phone.Tap("layoutTerminal");
-            Phone.TapRow("lvTerminalList", 0);
         }
 
         /// <summary>RFI takes the card in the app before it registers the payment.</summary>
@@ -90,6 +78,7 @@ namespace DeliveryMobile.Tests
             Assert.Equal(OnlinePayType.Bepaid, AppSettings.CardOnlineBankLast);
 
             Phone.Tap("btnOrderSendMain");
+            AddToBasket();
             CheckoutForPickup();
             Phone.Tap("btnNext");
             Phone.Tap("vCard");
