@@ -27,12 +27,12 @@ namespace DeliveryServer
                 string line;
                 while ((line = Console.ReadLine()) != null)
                 {
-                    var words = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+                    var words = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
                     if (words.Length == 0) continue;
                     if (words.Length < 3 || words[0] != "status")
                         Console.WriteLine("usage: status <order number> <status text>");
-                    else if (server.SetStatus(words[1], words[2].Trim()))
-                        Console.WriteLine($"[order] №{words[1]} {words[2].Trim()}");
+                    else if (server.SetStatus(words[1], words[2]))
+                        Console.WriteLine($"[order] №{words[1]} {words[2]}");
                     else
                         Console.WriteLine($"no order №{words[1]}");
                 }
