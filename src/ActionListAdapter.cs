@@ -114,8 +114,8 @@ namespace DeliveryMobile
 
             holder = (ViewHolder)convertView.Tag;
             holder.imgPhoto.Tag = action.Name;
-            // When IsImageExist is false nothing is assigned, so a recycled row keeps the previous
-            // item's photo.
+            // When IsImageExist is false any pending load is cancelled and the photo is cleared, so a
+            // recycled row does not keep the previous item's photo.
             if (action.IsImageExist)
             {
                 var imageFile = DatabaseHelper.GetPhotoFileName(action.Id, action.SmallImageId, 0);
@@ -132,6 +132,11 @@ namespace DeliveryMobile
                         holder.imgPhoto.SetScaleType(ImageView.ScaleType.FitCenter);
                     holder.imgPhoto.SetImageResource(Resource.Drawable.ic_noimage);
                 }
+            }
+            else
+            {
+                Picasso.Get().CancelRequest(holder.imgPhoto);
+                holder.imgPhoto.SetImageDrawable(null);
             }
 
             var periodStr = string.Empty;

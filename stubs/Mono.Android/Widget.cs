@@ -115,6 +115,7 @@ namespace Android.Widget
         public Bitmap Bitmap { get; private set; }
         public virtual void SetImageBitmap(Bitmap bm) { Bitmap = bm; }
         public virtual void SetImageResource(int resId) { Bitmap = null; }
+        public void SetImageDrawable(Drawable drawable) { Bitmap = null; }
         public virtual void SetScaleType(ScaleType scaleType) { }
         public virtual void SetAdjustViewBounds(bool adjustViewBounds) { }
         public void SetColorFilter(Color color) { }

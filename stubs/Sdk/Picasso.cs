@@ -18,6 +18,9 @@ namespace Square.Picasso
         public static Picasso Get() => instance;
 
         public RequestCreator Load(Java.IO.File file) => new RequestCreator(file?.AbsolutePath);
+
+        /// <summary>Into loads at once here, so no request is ever pending on the view.</summary>
+        public void CancelRequest(ImageView view) { }
     }
 
     public class RequestCreator
