@@ -101,6 +101,7 @@ namespace DeliveryMobile
 
         List<City> cityList;
         List<Street> streetList;
+        Guid? streetListCityId;
 
         /// <summary>
         /// Holds the token of the single in-flight coverage check. A new check cancels the previous
@@ -987,8 +988,11 @@ namespace DeliveryMobile
                 }
 
 
-                if (streetList == null)
+                if (streetList == null || streetListCityId != newCityId)
+                {
                     streetList = await DatabaseHelper.GetStreetListByCityAsync(newCityId.Value);
+                    streetListCityId = newCityId;
+                }
 
                 index = streetList.FindIndex(x => x.Name == result.Address.Street);
 
