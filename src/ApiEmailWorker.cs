@@ -118,7 +118,7 @@ namespace DeliveryMobile
 
 			private void SendOrderToEmailCompleate(object sender, AsyncCompletedEventArgs e)
 			{
-				if (smtp == null || mailMsg == null)
+				if (smtp == null || mailMsg == null || !ReferenceEquals(sender, smtp))
 					return;
 
 				if (e.Error == null && !e.Cancelled)
