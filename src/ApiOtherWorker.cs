@@ -630,6 +630,10 @@ namespace DeliveryMobile
             {
                 get
                 {
+                    if (PreviewText == null)
+                    {
+                        return null;
+                    }
                     int pos = PreviewText.IndexOf(",");
                     if (pos < 0)
                     {
