@@ -897,7 +897,8 @@ namespace DeliveryMobile
             #endregion
 
             // A new source for each run. This field holds it so the next call can cancel it.
-            tokenOrderLoyality = new System.Threading.CancellationTokenSource();
+            var tokenSource = new System.Threading.CancellationTokenSource();
+            tokenOrderLoyality = tokenSource;
 
             #region Расчет
 
@@ -908,8 +909,12 @@ namespace DeliveryMobile
             }
             catch
             {
-                // Any failure, including cancellation by a newer run, ends quietly. No result
-                // event is raised here, and the token field is not cleared.
+                // Cancellation by a newer run ends quietly. Any other failure reports Error.
+                if (!tokenSource.IsCancellationRequested)
+                {
+                    RaiseEventChangeOrderLoyality(AppProcessStatusType.Error, null);
+                    tokenOrderLoyality = null;
+                }
                 return;
             }
 
