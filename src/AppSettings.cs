@@ -286,8 +286,8 @@ namespace DeliveryMobile
 			if (terminalListActive != null && terminalListActive.Count > 0)
 			{
 				TerminalIdActiveList = terminalListActive.Select(t => t.Id).ToList();
-                if (terminalListActive.Any(t => t.OpeningHours != null))
-				    DeliveryDurationInMinuteMax = terminalListActive.Select(t => t.OpeningHours.Select(o=>o.DeliveryDurationInMinutes).Max()).Max(); 
+                if (terminalListActive.Any(t => t.OpeningHours != null && t.OpeningHours.Any()))
+				    DeliveryDurationInMinuteMax = terminalListActive.Where(t => t.OpeningHours != null && t.OpeningHours.Any()).Select(t => t.OpeningHours.Select(o=>o.DeliveryDurationInMinutes).Max()).Max(); 
 				else
                     DeliveryDurationInMinuteMax = 0;
                 SelfServiceDurationInMinuteMax = terminalListActive.Select(t => t.SelfServiceDurationInMinutes).Max();
@@ -780,8 +780,8 @@ namespace DeliveryMobile
 			}
 			set
 			{
-                // The setter writes the value as given, without calling EncryptString.
-                Util.SetSharedValue("onlinePayCardHashEncrypt", value);
+                // The setter stores the value through EncryptString.
+                Util.SetSharedValue("onlinePayCardHashEncrypt", AesCrypt.EncryptString(value));
 			}
 		}
 
@@ -1027,9 +1027,12 @@ namespace DeliveryMobile
 				// user.
 				Util.RemoveKey("ArchiveIsload");
 				Util.RemoveKey("onlinePayCardHash");
+				Util.RemoveKey("onlinePayCardHashEncrypt");
 				Util.RemoveKey("cardOnlineSave");
 				Util.RemoveKey("cardOnlinePanHashLast");
+				Util.RemoveKey("cardOnlinePanEncryptLast");
 				Util.RemoveKey("cardOnlineRebillIdHashLast");
+				Util.RemoveKey("cardOnlineRebillIdEncryptLast");
 				Util.RemoveKey("cardOnlineBankLast");
 
 				OwnerPhone = string.Empty;
@@ -1095,7 +1098,7 @@ namespace DeliveryMobile
                     AppDelegate.Sender.AccessTokenVersion = 0;
                     AppDelegate.Sender.AccessTokenExpired = DateTime.MinValue;
                 }
-                else
+                else if (AppDelegate.Sender != null)
                 {
                     AppDelegate.Sender.AccessToken = token;
                     // The version is stamped here so that AccessTokenCash drops this token once

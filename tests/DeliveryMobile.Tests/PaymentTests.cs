@@ -68,7 +68,7 @@ namespace DeliveryMobile.Tests
         }
 
         [Fact]
-        public void APaidOrderOfALoggedInCustomerSavesTheCardForTheNextOrder()
+        public void APaidOrderOfALoggedInCustomerSavesTheCardForTheNextOrderUntilLogout()
         {
             Server.MarkPaid();
             PayOnline("bepaid", login: true); // 'Сохранить карту' is ticked: Bepaid keeps the card only then
@@ -83,6 +83,14 @@ namespace DeliveryMobile.Tests
             Phone.Tap("btnNext");
             Phone.Tap("vCard");
             Assert.Contains("lblCardOnlinePan \"411111******1111\"", Screen);
+
+            Phone.Back();
+            Phone.Back();
+            Phone.TapRow("tabs", 2);
+            Phone.TapRow("lvMenu", 0);
+            Phone.Tap("Profile_btnLogout");
+            Phone.Tap("button_ok");
+            Assert.Equal("", AppSettings.CardOnlinePanLast + AppSettings.CardOnlineRebillIdLast);
         }
 
         [Theory]
