@@ -111,7 +111,13 @@ namespace DeliveryMobile
                 svBaseContent.FindFocus()?.ClearFocus();
             };
             btnClose.Click += (sender, e) => CloseForm();
-            btnRefresh.Click += async (sender, e) => await UpdateCardNumber(this);
+            btnRefresh.Click += async (sender, e) =>
+            {
+                if (await UpdateCardNumber(this) && await ShowBarCode(imgBarCode, viewWidth, AppSettings.BonusSystem.UserCardNumber))
+                {
+                    lblDescription.Text = "Поднесите код к сканеру";
+                }
+            };
             btnCheckinOrder.Click += btnCheckinOrder_Click;
 
             e1.TextChanged += (sender, e) =>
@@ -286,8 +292,8 @@ namespace DeliveryMobile
         }
 
         /// <summary>
-        /// Returns false whenever permission is denied. Without a rationale flag only the
-        /// explanation dialog is shown; with it, the system request runs, and the scan must be
+        /// Returns false whenever permission is denied. With a rationale flag only the
+        /// explanation dialog is shown; without it, the system request runs, and the scan must be
         /// tapped again after the user answers.
         /// </summary>
         private static async Task<bool> CheckCameraPermission(object context)
@@ -295,7 +301,7 @@ namespace DeliveryMobile
             var activity = (Activity)context;
             if (ContextCompat.CheckSelfPermission(activity, Manifest.Permission.Camera) == Permission.Denied)
             {
-                if (!ActivityCompat.ShouldShowRequestPermissionRationale(activity, Manifest.Permission.Camera))
+                if (ActivityCompat.ShouldShowRequestPermissionRationale(activity, Manifest.Permission.Camera))
                 {
                     var dialog = new PopupSimpleDialog("Открыть заказ", AppConfig.NsCameraUsageDescription, "OK", null, null);
                     dialog.Show(activity);
@@ -373,8 +379,6 @@ namespace DeliveryMobile
                 if (cardNumber.IsNotNull())
                 {
                     result = await ShowBarCode(imgBarCode, viewWidth, cardNumber);
-                    // The hint stays shown only if the code image was drawn.
-                    lblDescription.SetVisible(imgBarCode.IsVisible(), false);
                 }
                 else
                 {
@@ -392,8 +396,10 @@ namespace DeliveryMobile
                 StopRefresh();
             }
 
-            // The final text depends only on result, overwriting the hint set above.
+            // The final text depends only on result, overwriting the hint set above, and is shown
+            // either way.
             lblDescription.Text = result ? "Поднесите код к сканеру" : "Не удалось сформировать код. Нажмите кнопку \"ОБНОВИТЬ\"";
+            lblDescription.SetVisible();
         }
 
         /// <summary>

@@ -124,6 +124,7 @@ namespace DeliveryMobile.Tests
             var card = (string)customer["cards"].Single()["number"];
             Assert.Equal(card, AppSettings.BonusSystem.UserCardNumber);
             Assert.Equal(card, QrText(a => a, Resource.Id.imgQR));
+            Assert.Contains("lblDescription \"Поднесите код к сканеру\"", Screen);
 
             Phone.Camera("8765-4321");
             Phone.Tap("btnCamera");
