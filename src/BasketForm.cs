@@ -684,7 +684,7 @@ namespace DeliveryMobile
                     CheckCreateOrderProblem = "error"
                 };
 
-                promoCode = AppSettings.PromoCode;
+                promoCode = AppSettings.PromoCode ?? string.Empty;
                 btnPromoCode.SetHidden();
 
                 // While the loyalty calculation is still running, only the bare footer is shown.
@@ -962,9 +962,13 @@ namespace DeliveryMobile
             int index = basketList.FindIndex(x => x.Id == id);
 
             // With a valid index and a null Product on a free or upsale row, this check falls
-            // through and the Product access below throws. With index -1 the indexer throws before
-            // that.
-            if (index < 0 || basketList[index].Product == null)
+            // through and the Product access below throws. An index of -1 returns at once.
+            if (index < 0)
+            {
+                return;
+            }
+
+            if (basketList[index].Product == null)
             {
                 if (basketList[index].ItemType != BasketItemType.FreeProduct && basketList[index].ItemType != BasketItemType.UpSale)
                 {
@@ -1021,6 +1025,10 @@ namespace DeliveryMobile
             decimal sumPos = (product.GetPriceByTerminal()
                 + (product.IsPriceModifier ? product.GetModifierDefaultSumByTerminal() : 0)) * product.WeightScale;
 
+            int prevCount = index < 0 ? 0 : basketList[index].Count;
+            decimal prevSum = index < 0 ? 0 : basketList[index].Sum;
+            List<OrderItemModifier> prevModifierList = index < 0 ? null : basketList[index].ModifierList;
+
             if (index < 0)
             {
                 Basket basket = new Basket()
@@ -1042,7 +1050,7 @@ namespace DeliveryMobile
             }
 
             // The max-count check runs after the line is changed but before saving. When it fails,
-            // the list in memory already holds the change, but the database keeps the old basket.
+            // the change is undone in the list in memory, and the database keeps the old basket.
             if (count > 0)
             {
                 int maxValue = product.MaxCountInOrder;
@@ -1050,6 +1058,17 @@ namespace DeliveryMobile
                 // The limit counts every row of this product across all modifier variants.
                 if (maxValue > 0 && basketList?.Where(b => b.Product != null && b.Product.Id == product.Id)?.Sum(b => b.Count) > maxValue)
                 {
+                    if (index < 0)
+                    {
+                        basketList.RemoveAt(basketList.Count - 1);
+                    }
+                    else
+                    {
+                        basketList[index].Count = prevCount;
+                        basketList[index].Sum = prevSum;
+                        basketList[index].ModifierList = prevModifierList;
+                    }
+
                     throw new Exception(null, new Exception("Максимальное количество {0} шт".ToFormat(maxValue.ToString())));
                 }
             }
