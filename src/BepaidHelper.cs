@@ -106,6 +106,12 @@ namespace DeliveryMobile
             uid = response.Uid;
             config = response.Config;
 
+            if (UtilShared.IsNull(response.PaymentUrl))
+            {
+                await PaymentFinish();
+                return;
+            }
+
             RunTimerPaymentFlow();
 
             // The page is loaded without post data; this string is passed in the headers argument.
