@@ -360,8 +360,8 @@ namespace DeliveryMobile
                 ApiDeliveryWorker.DeliveryResponse response;
                 try
                 {
-                    // Name and phone are taken from AppSettings, not from the edited fields.
-                    response = await ApiDeliveryWorker.BookTableAsync(AppSettings.OwnerName, AppSettings.OwnerPhoneFull, terminal.Id, date.Date.AddHours(time.Hour).AddMinutes(time.Minute), person, eTable.Text, eComment.Text, tokenBookTable.Token);
+                    // Name and phone are taken from the edited fields checked in CheckForm.
+                    response = await ApiDeliveryWorker.BookTableAsync(eName.Text, lblPhonePrefix.Text + ePhone.Text, terminal.Id, date.Date.AddHours(time.Hour).AddMinutes(time.Minute), person, eTable.Text, eComment.Text, tokenBookTable.Token);
                 }
                 catch
                 {

@@ -143,7 +143,7 @@ namespace DeliveryMobile.Tests
         }
 
         [Fact]
-        public void BookingWithoutANameIsRefusedThenKeptByTheServer()
+        public void BookingWithoutANameIsRefusedThenKeptByTheServerWithTheTypedContact()
         {
             AppSettings.OwnerName = "Анна";
             AppSettings.OwnerPhone = "9261234567";
@@ -155,7 +155,8 @@ namespace DeliveryMobile.Tests
             Assert.Contains("Необходимо ввести имя получателя", screen);
             Assert.Empty(Server.Bookings);
 
-            Phone.Type("eName", "Анна");
+            Phone.Type("eName", "Мария");
+            Phone.Type("ePhone", "9031112233");
             Phone.Tap("btnDate");
             var day = DateTime.Today.AddDays(1);
             AndroidHost.Invoke(() => AndroidHost.TopDialog.View.FindViewById<DatePicker>(Resource.Id.pickerDate).DateTime = day);
@@ -164,8 +165,8 @@ namespace DeliveryMobile.Tests
             Phone.Tap("btnBook");
             Assert.Contains("забронирован", Screen);
             var booking = Server.Bookings.Single();
-            Assert.Equal("Анна", (string)booking["name"]);
-            Assert.Equal("+79261234567", (string)booking["phone"]);
+            Assert.Equal("Мария", (string)booking["name"]);
+            Assert.Equal("+79031112233", (string)booking["phone"]);
             Assert.Equal("71000000-0000-0000-0000-000000000001", (string)booking["terminalId"]);
             Assert.Equal(2, (int)booking["persons"]);
             Assert.Equal(day, DateTimeOffset.Parse((string)booking["date"]).Date);
