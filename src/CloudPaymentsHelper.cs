@@ -88,6 +88,7 @@ namespace DeliveryMobile
 			isCheckRequired = false;
 
 			ForceStateToProcess();
+			CancelTimerPaymentFlow();
 
 			var response = await ApiCloudPaymentsWorker.FinishAuthorizeAsync(encryptedPaymentData, this.sum, orderRequest);
 
