@@ -110,6 +110,7 @@ namespace DeliveryMobile
             }
             if (!isLoadedImage)
             {
+                Picasso.Get().CancelRequest(holder.imgPhoto);
                 holder.imgPhoto.SetScaleType(ImageView.ScaleType.FitCenter);
                 holder.imgPhoto.SetImageResource(Resource.Drawable.placeholder);
             }
