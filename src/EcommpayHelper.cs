@@ -64,6 +64,7 @@ namespace DeliveryMobile
         /// </summary>
         public async void Register(string cardHash = null)
         {
+            try { tPaymentFlow?.Cancel(); } catch (ObjectDisposedException) { }
             orderExId = orderRequest.Order.ExternalId.ToString();
             paymentId = null;
             isPaymentEnd = false;
@@ -99,6 +100,8 @@ namespace DeliveryMobile
             isPaymentEnd = true;
             isCheckRequired = false;
             ForceStateToProcess();
+
+            CancelTimerPaymentFlow();
 
             var responseData = await ApiEcommpayWorker.FinishAuthorizeAsync(encryptedPaymentData, sum, orderRequest);
             if (responseData == null || responseData.ErrorCode > ApiEcommpayWorker.ErrorCode.Success || UtilShared.IsNull(responseData.PaymentId))
