@@ -252,7 +252,8 @@ namespace DeliveryMobile
 												<td><div style='text-align:right;padding:5px'><font color='2196F3'><b>{UtilShared.ToCurrencyStr(onlinePaySum, true)}</b></font></div></td>
 											</tr>";
 				}
-				htmlBodyOrderItem += $@"<tr>
+				if (orderRequest.IsOnlinePayConfirmed)
+					htmlBodyOrderItem += $@"<tr>
 											<td></td>
 											<td></td>
 											<td><div style='text-align:right;padding:5px'></div></td>
@@ -265,7 +266,7 @@ namespace DeliveryMobile
 											<td></td>
 											<td></td>
 											<td><div style='text-align:right;padding:5px'><font color='F44336'><br><b>К оплате:</b></font></div></td>
-											<td><div style='text-align:right;padding:5px'><font color='F44336'><br><b>{UtilShared.ToCurrencyStr(orderSum - orderRequest.Discount - orderRequest.Bonus, true)}</b></font></div></td>
+											<td><div style='text-align:right;padding:5px'><font color='F44336'><br><b>{UtilShared.ToCurrencyStr(orderSum - orderRequest.Discount - (orderRequest.IsBonus ? orderRequest.Bonus : 0), true)}</b></font></div></td>
 										</tr>";
 			}
 
