@@ -164,7 +164,9 @@ namespace DeliveryMobile
                 return;
             }
             
-            Window window = LocalActivityManager.StartActivity(id, intent);
+            // SingleTop brings back the surviving instance so its state survives instead of being
+            // recreated.
+            Window window = LocalActivityManager.StartActivity(id, intent.AddFlags(ActivityFlags.SingleTop));
             if (window == null)
             {
                 return;
