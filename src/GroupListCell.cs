@@ -111,6 +111,17 @@ namespace DeliveryMobile
                     imgPhoto.SetImageResource(Resource.Drawable.no_photo);
                 }
             }
+            else
+            {
+                Picasso.Get().CancelRequest(imgPhoto);
+
+                if (AppConfig.ListItemGroupPhotoCenterCrop)
+                {
+                    imgPhoto.SetScaleType(ImageView.ScaleType.FitCenter);
+                }
+
+                imgPhoto.SetImageResource(Resource.Drawable.no_photo);
+            }
 
             // The caption is hidden only with a photo on disk; this return skips all caption
             // styling, and LoadImage may show the caption again if the load fails.
@@ -202,7 +213,7 @@ namespace DeliveryMobile
                         cornerRadii.SetCornerRadii(new float[] { 0, 0, 0, 0, rounded, rounded, rounded, rounded });
                         break;
                     case "left":
-                        cornerRadii.SetCornerRadii(new float[] { rounded, rounded, 0, 0, rounded, rounded, 0, 0 });
+                        cornerRadii.SetCornerRadii(new float[] { rounded, rounded, 0, 0, 0, 0, rounded, rounded });
                         break;
                     case "right":
                         cornerRadii.SetCornerRadii(new float[] { 0, 0, rounded, rounded, rounded, rounded, 0, 0 });
