@@ -84,6 +84,7 @@ namespace DeliveryMobile
             var created = OrderInfo?.CreatedTime ?? OrderRequest?.Order?.DateCreate;
 
             OrderInfo = orderInfo;
+            OrderIdSaved = orderInfo?.OrderId ?? OrderIdSaved;
 
             if (OrderInfo != null && created != null)
                 OrderInfo.CreatedTime = created.Value;
@@ -235,7 +236,7 @@ namespace DeliveryMobile
             get
             {
                 return OrderInfo == null || this.StatusCode == OrderStatusCode.New ? OrderRequest.Order.Address.GetName(withCoords: true) :
-                    OrderInfo.Address.GetName(withCoords: true);
+                    OrderInfo.Address?.GetName(withCoords: true);
             }
         }
 
@@ -418,7 +419,7 @@ namespace DeliveryMobile
         }
 
         [JsonProperty("orderId")]
-        public Guid OrderIdSaved { get; }
+        public Guid OrderIdSaved { get; private set; }
 
         [JsonIgnore]
         public OrderStatusCode StatusCode
