@@ -354,6 +354,14 @@ namespace DeliveryMobile
         /// </summary>
         private async void RunTimerPaymentFlow()
         {
+            try
+            {
+                if (tPaymentFlow != null) tPaymentFlow.Cancel();
+            }
+            catch
+            {
+            }
+
             using (tPaymentFlow = new System.Threading.CancellationTokenSource())
             {
                 try
