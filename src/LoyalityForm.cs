@@ -35,6 +35,7 @@ namespace DeliveryMobile
 		private DateTime lastFormActive;
 
 		private bool shortCodeIsCamera;
+		private bool isBarcodeTimer;
 		private CancellationTokenSource tBarcode;
 		private CancellationTokenSource ctsUpdate;
 		private List<MarketingAction> actionList;
@@ -154,6 +155,12 @@ namespace DeliveryMobile
 
 			this.isFormVisible = true;
 
+			if (this.isBarcodeTimer)
+			{
+				this.isBarcodeTimer = false;
+				_ = BarCodeDynamicUpdate();
+			}
+
 			// These replay any app events that arrived while the form was hidden. The flags were
 			// set by the IfNeeded handlers while isFormVisible was false.
 			if (this.isAppInitStart)
@@ -186,6 +193,9 @@ namespace DeliveryMobile
 			this.updateImage = null;
 
 			CancelTimerUpdate();
+			if (this.tBarcode != null)
+				this.isBarcodeTimer = true;
+			CancelTimerBarcode();
 		}
 
 		private void AppInitStart()
@@ -356,7 +366,10 @@ namespace DeliveryMobile
 
 			// This arms the next regeneration, so the dynamic QR keeps renewing for as long as the
 			// timer is not cancelled.
-			RunTimerBarcode();
+			if (this.isFormVisible)
+				RunTimerBarcode();
+			else
+				this.isBarcodeTimer = true;
 		}
 
 		private static string GetDynamicCardNumber(string cardNumber, int qrExpires, string key)
@@ -532,7 +545,7 @@ namespace DeliveryMobile
 							t.Email == AppSettings.BonusSystem.Email &&
 							t.Birthday == AppSettings.BonusSystem.Birthday &&
 							t.ShouldReceivePromoActionsInfo == AppSettings.BonusSystem.ShouldReceivePromoActionsInfo &&
-							t.Cards?.First()?.Number == AppSettings.BonusSystem.UserCardNumber &&
+							t.Cards?.FirstOrDefault()?.Number == AppSettings.BonusSystem.UserCardNumber &&
 							t.BonusRankName == AppSettings.BonusSystem.BonusRankName &&
 							t.BonusRankPercent == AppSettings.BonusSystem.BonusRankPercent &&
 							JsonConvert.SerializeObject(t.WalletBalanceList) == AppSettings.BonusSystem.WalletBalanceList)
