@@ -980,9 +980,9 @@ namespace DeliveryMobile
 
             if (vHowTimes.IsVisible())
             {
-                // Period type 1 or 2 is read from IsSelected(), while the toggles in this class
-                // set Checked; 0 is sent when the regularity block is hidden.
-                intent.PutExtra("paramHowTimesPeriodType", (btnHowTimesFirst.IsSelected() ? 1 : 2));
+                // Period type 1 or 2 is read from the Checked state of the first toggle; 0 is
+                // sent when the regularity block is hidden.
+                intent.PutExtra("paramHowTimesPeriodType", (btnHowTimesFirst.Checked ? 1 : 2));
                 intent.PutExtra("paramDeliveryIntervalId", (eHowTimes.GetIdentity()?.ToString()));
             }
             else
@@ -2131,7 +2131,7 @@ namespace DeliveryMobile
                             // The window is in minutes since midnight and must end early enough to
                             // prepare the order. Example: 600 to 1320 with a 60-minute duration
                             // allows 600 to 1260.
-                            int deliveryTo = worktime.To - (isSelfInside ? worktime.SelfServiceDurationInMinutes : worktime.DeliveryDurationInMinutes);
+                            int deliveryTo = worktime.To - (isSelfService ? worktime.SelfServiceDurationInMinutes : worktime.DeliveryDurationInMinutes);
                             var order = (customOrderTime - customOrderTime.Date).TotalMinutes;
                             if (!(order >= deliveryFrom && order <= deliveryTo))
                             {
