@@ -418,10 +418,9 @@ namespace DeliveryMobile
 			{
 				string code = item.Code.ToUpper();
 
-				// && binds tighter than ||, so the bank-review build adds the online-card and
-				// Google Pay entries for every payment type in the list, not only for the online
-				// card code.
-				if (code == mCardCode && isCardCash && (int)configExternal.OnlinePayType != 0 || AppConfig.IsBankReviewBuild)
+				// The bank-review build adds the online-card and Google Pay entries for the online
+				// card code even when no online provider is configured.
+				if (code == mCardCode && (isCardCash && (int)configExternal.OnlinePayType != 0 || AppConfig.IsBankReviewBuild))
 				{
 					// Google Pay is offered only when both gateway and merchant id came in the
 					// intent, and it is added ahead of the card entry, so it becomes the default
@@ -456,8 +455,8 @@ namespace DeliveryMobile
             var checkinResult = this.checkinResult;
             // A wallet is offered only when its code is a payment type allowed for this order type
             // and, if a terminal with a type list was passed, also in that terminal's list; a null
-            // terminal list lets every wallet through.
-            bonusAvailableList = checkinResult?.AvailablePaymentList?.Where(ap => (terminal?.PaymentTypeList == null || terminal.PaymentTypeList.Any(pt => pt == ap.Code)) && paymentTypeList.Any(pt => pt.Code == ap.Code)).ToList();
+            // or empty terminal list lets every wallet through.
+            bonusAvailableList = checkinResult?.AvailablePaymentList?.Where(ap => (terminal?.PaymentTypeList == null || terminal.PaymentTypeList.Count == 0 || terminal.PaymentTypeList.Any(pt => pt == ap.Code)) && paymentTypeList.Any(pt => pt.Code == ap.Code)).ToList();
             if (bonusAvailableList != null && bonusAvailableList.Any())
             {
                 isBonusAvailable = true;
@@ -1461,7 +1460,7 @@ namespace DeliveryMobile
 			// three links.
 			InitPaymentTypeSwitcher();
 
-            btnCardAgreement.SetHidden(true);
+            if (!isCard && !isCardGooglePay && !isCardApplePay) btnCardAgreement.SetHidden(true);
             btnPrivacyPolicy.SetVisible(UtilShared.IsNotNull(configExternal.PrivacyPolicyUrl) && configExternal.PrivacyPolicyUrlInOrderCheckout, true);
             btnContractOffer.SetVisible(UtilShared.IsNotNull(configExternal.ContractOfferUrl) && configExternal.ContractOfferUrlInOrderCheckout, true);
             AgreementButtonAnalize();
