@@ -380,14 +380,14 @@ namespace DeliveryMobile
             if (vSelfService.IsVisible())
             {
                 // Takeaway and eat-in both show the first active terminal's name. If that list is
-                // empty, First throws.
-                lblSelfServiceDescription.SetText(terminalList?.Find((x) => x.Id == AppSettings.TerminalIdActiveList?.First())?.Name);
+                // empty, no name is shown.
+                lblSelfServiceDescription.SetText(terminalList?.Find((x) => x.Id == AppSettings.TerminalIdActiveList?.FirstOrDefault())?.Name);
             }
             vSelfInside.SetVisible(configExternal.OrderTypeListAvailable.Any(x => x == OrderTypeEnum.SelfInside), true);
             lblSelfInsideDescription.SetVisible(AppSettings.OrderTypeActive == OrderTypeEnum.SelfInside, true);
             if (vSelfInside.IsVisible())
             {
-                lblSelfInsideDescription.SetText(terminalList?.Find((x) => x.Id == AppSettings.TerminalIdActiveList?.First())?.Name);
+                lblSelfInsideDescription.SetText(terminalList?.Find((x) => x.Id == AppSettings.TerminalIdActiveList?.FirstOrDefault())?.Name);
             }
 
             // Closing is allowed only once some order type is active. Otherwise the user must pick
