@@ -244,10 +244,9 @@ namespace DeliveryMobile
             intent.PutExtra("paramSum", Convert.ToDouble(DatabaseHelper.GetBasketSum()));
 
 
-            // These extras are read from the new intent just built, which does not hold them, so
-            // neither product is put back on it.
-            Product paramChangeBasketProductFirst = JsonConvert.DeserializeObject<Product>(intent.GetStringExtra("paramChangeBasketProductFirst") ?? String.Empty);
-            Product paramChangeBasketProductSecond = JsonConvert.DeserializeObject<Product>(intent.GetStringExtra("paramChangeBasketProductSecond") ?? String.Empty);
+            // These extras are read from this form's intent and passed on to checkout.
+            Product paramChangeBasketProductFirst = JsonConvert.DeserializeObject<Product>(Intent.GetStringExtra("paramChangeBasketProductFirst") ?? String.Empty);
+            Product paramChangeBasketProductSecond = JsonConvert.DeserializeObject<Product>(Intent.GetStringExtra("paramChangeBasketProductSecond") ?? String.Empty);
 
             if (paramChangeBasketProductFirst != null)
             {
