@@ -81,6 +81,8 @@ namespace DeliveryMobile
 			// Polls the server at most once per second on a worker thread until it stops reporting
 			// a pending call with a non-Ok code. A null response, from an exception or the server,
 			// ends the loop.
+			ctsCheckCallAuthorization = new CancellationTokenSource();
+			var token = ctsCheckCallAuthorization.Token;
 			var checkCodeResponse = await Task.Run(async () =>
 			{ 
 				ApiDeliveryWorker.Bonus.CheckCodeResponse response = new ApiDeliveryWorker.Bonus.CheckCodeResponse() { IsWaitCall = true, ErrorCode = ApiDeliveryWorker.Bonus.ErrorCode.NotAuthorization};
@@ -93,18 +95,20 @@ namespace DeliveryMobile
 						// The token is kept in a field so CancelSourceTimeout can abort a request
 						// in flight. That makes CheckCode throw, the catch yields null, and the
 						// loop ends.
-						using (ctsCheckCallAuthorization= new CancellationTokenSource())
-							try { response = await ApiDeliveryWorker.Bonus.CheckCode("+7" + userPhone, null, ctsCheckCallAuthorization.Token); } catch { response = null; };
+						try { response = await ApiDeliveryWorker.Bonus.CheckCode("+7" + userPhone, null, token); } catch { response = null; };
 					}
 				}
-				while (response != null && (response.IsWaitCall && response.ErrorCode != ApiDeliveryWorker.Bonus.ErrorCode.Ok));
+				while (!token.IsCancellationRequested && response != null && (response.IsWaitCall && response.ErrorCode != ApiDeliveryWorker.Bonus.ErrorCode.Ok));
 				return response;
 			});
 
 			// Only Ok with no pending call opens the profile. Anything else, including
 			// cancellation, closes the form as Canceled.
 			if (checkCodeResponse != null && checkCodeResponse.ErrorCode == ApiDeliveryWorker.Bonus.ErrorCode.Ok && !checkCodeResponse.IsWaitCall)
+			{
+				CancelSourceTimeout();
 				ShowProfileForm();
+			}
 			else
 				CloseForm(true);
 		}
