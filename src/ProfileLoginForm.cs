@@ -289,7 +289,7 @@ namespace DeliveryMobile
 		#region [Restriction Activation Allow]
 		/// <summary>
 		/// Records one timestamp per activation request and allows at most 5 within 60 seconds. The
-		/// 5th allowed request leaves 5 entries, so the next one is refused. On refusal the list is
+		/// 5th allowed request leaves 5 entries, so the next one is refused. On first refusal the list is
 		/// replaced by 5 entries dated 4 minutes ahead. They only expire once now passes stamp+60s,
 		/// about 5 minutes later, which matches the "5 minutes" toast.
 		/// </summary>
@@ -313,6 +313,7 @@ namespace DeliveryMobile
 				//Проверка количества
 				if (list.Count >= 5)
 				{
+					if (list.TrueForAll(x => x == list[0])) return false;
 					list.Clear();
 					list.Add(dt.AddSeconds(4 * 60));
 					list.Add(dt.AddSeconds(4 * 60));
