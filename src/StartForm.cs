@@ -246,7 +246,16 @@ namespace DeliveryMobile
             // because dialogs and activity start need the UI thread.
             Task.Run(async () =>
             {
-                var result = await LoadBackgroundDataAsync(this, IsCheckRecommendedUpdate);
+                LoadResult result;
+                try
+                {
+                    result = await LoadBackgroundDataAsync(this, IsCheckRecommendedUpdate);
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine(ex.ToString());
+                    result = new LoadResult { Status = LoadStatus.Error, Message = "Сервер недоступен. Попробуйте повторить позднее" };
+                }
                 switch (result.Status)
                 {
                     case LoadStatus.Error:
@@ -541,8 +550,8 @@ namespace DeliveryMobile
         {
             ApiDeliveryWorker.GetNomenclatureResponse response = await ApiDeliveryWorker.GetNomenclatureAsync();
 
-            // An exception while saving is only written to the console, and execution then
-            // continues to the code below as if the save had succeeded.
+            // An exception while saving is written to the console and the download counts as
+            // failed.
             try
             {
                 if (response == null)
@@ -569,6 +578,7 @@ namespace DeliveryMobile
             catch (Exception ex)
             {
                 Console.WriteLine(ex.ToString());
+                return false;
             }
 
             AppSettings.IsRefreshImage = true;
