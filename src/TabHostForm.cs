@@ -793,12 +793,12 @@ namespace DeliveryMobile
             //проверка
             if ((isAppInitStart == true))
             {
-                AppInitStart();
+                AppInitStartIfNeeded();
             }
 
             if ((isAppInitFinish == true))
             {
-                AppInitFinish();
+                AppInitFinishIfNeeded();
             }
 
             if ((isUpdateAuth == true))
@@ -852,7 +852,7 @@ namespace DeliveryMobile
                     {
                         // With no region saved, the user must pick one before init finish is
                         // raised.
-                        ShowRegionList();
+                        RunOnUiThread(ShowRegionList);
                     }
                     else
                     {
