@@ -119,6 +119,7 @@ namespace DeliveryMobile
 			isCheckRequired = false;
 
 			ForceStateToProcess.Invoke();
+			CancelTimerPaymentFlow();
 
 			var result = await ApiPayseraWorker.FinishAuthorizeAsync(encryptedPaymentData, sum, orderRequest);
 

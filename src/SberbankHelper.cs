@@ -100,6 +100,7 @@ namespace DeliveryMobile
             isCheckRequired = false;
 
             ForceStateToProcess.Invoke();
+            CancelTimerPaymentFlow();
 
             var res = await ApiSberbankWorker.FinishAuthorizeAsync(encryptedPaymentData, sum, orderRequest);
 

@@ -101,6 +101,7 @@ namespace DeliveryMobile
             isCheckRequired = false;
 
             ForceStateToProcess.Invoke();
+            CancelTimerPaymentFlow();
 
             FinishAuthorizeResponse response = await FinishAuthorizeAsync(encryptedPaymentData, sum, orderRequest);
             if (response == null || response.ErrorCode > 0 || UtilShared.IsNull(response.PaymentId))

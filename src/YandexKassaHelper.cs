@@ -102,6 +102,7 @@ namespace DeliveryMobile
             isCheckRequired = false;
 
             ForceStateToProcess.Invoke();
+            CancelTimerPaymentFlow();
 
             ApiYandexKassaWorker.FinishAuthorizeResponse response = await ApiYandexKassaWorker.FinishAuthorizeAsync(encryptedPaymentData, sum, orderRequest);
 
