@@ -127,6 +127,7 @@ namespace DeliveryMobile
             }
             else
             {
+                Picasso.Get().CancelRequest(imgPhoto);
                 imgPhoto.SetImageResource(Resource.Drawable.ic_noimage);
             }
             if (product.IsStickerImageExist)
