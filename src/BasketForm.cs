@@ -765,10 +765,10 @@ namespace DeliveryMobile
                                 }
                                 else
                                 {
-                                    // Min and Max on opening hours throw if a terminal has an
-                                    // empty OpeningHours list.
-                                    durationMin = _terminalList.Min(t => t.OpeningHours.Min((o) => o.DeliveryDurationInMinutes));
-                                    durationMax = _terminalList.Max(t => t.OpeningHours.Max((c) => c.DeliveryDurationInMinutes));
+                                    // Terminals without opening hours are left out; with none left
+                                    // both stay 0.
+                                    durationMin = _terminalList.Where(t => t.OpeningHours != null && t.OpeningHours.Any()).Select(t => t.OpeningHours.Min((o) => o.DeliveryDurationInMinutes)).DefaultIfEmpty().Min();
+                                    durationMax = _terminalList.Where(t => t.OpeningHours != null && t.OpeningHours.Any()).Select(t => t.OpeningHours.Max((c) => c.DeliveryDurationInMinutes)).DefaultIfEmpty().Max();
                                 }
                             }
                         }
