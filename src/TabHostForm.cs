@@ -831,7 +831,16 @@ namespace DeliveryMobile
             Task.Run(async () =>
             {
                 // The second argument tells the loader whether to check for a recommended update.
-                var result = await StartForm.LoadBackgroundDataAsync(this, IsCheckRecommendedUpdate);
+                StartForm.LoadResult result;
+                try
+                {
+                    result = await StartForm.LoadBackgroundDataAsync(this, IsCheckRecommendedUpdate);
+                }
+                catch (System.Exception ex)
+                {
+                    Console.WriteLine(ex.ToString());
+                    result = new StartForm.LoadResult { Status = StartForm.LoadStatus.Error, Message = "Сервер недоступен. Попробуйте повторить позднее" };
+                }
                 //если ошибка - выход
                 if (result.Status == StartForm.LoadStatus.Error)
                 {
