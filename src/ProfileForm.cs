@@ -636,6 +636,9 @@ namespace DeliveryMobile
             if (customer == null)
             {
                 Util.ToastShow("Не удалось загрузить личные данные");
+                // The typed card is unverified: the refresh reloads the profile and asks for it again.
+                cardNumber = string.Empty;
+                IsProfileLoaded = false;
                 SetLoadSuccess(false);
                 return;
             }

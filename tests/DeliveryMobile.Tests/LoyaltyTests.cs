@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Android.App;
 using Android.Widget;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace DeliveryMobile.Tests
@@ -68,6 +69,25 @@ namespace DeliveryMobile.Tests
             Assert.Contains("[0] Авторизация", Screen);
             Assert.False(AppSettings.BonusSystem.IsActive);
             Assert.Equal("", AppSettings.OwnerPhone + AppSettings.OwnerName + AppSettings.BonusSystem.Email);
+        }
+
+        [Fact]
+        public void ACardLookupWithoutTheServerIsRetriedByRefreshNotSaved()
+        {
+            Server.Config["userPartsRequired"] = new JArray("cardNumber");
+            StartApp();
+            LogInBySms("9261234567");
+            WaitScreen("btnSave \"НАЙТИ\"");
+            Phone.Type("Profile_eCardNumber", "5550001");
+            Server.Stop();
+            Phone.Tap("btnSave");
+            var screen = WaitScreen("Не удалось загрузить личные данные");
+            Assert.Contains("btnSave \"ОБНОВИТЬ\"", screen);
+
+            Server.Start();
+            Phone.Tap("btnSave");
+            WaitScreen("btnSave \"НАЙТИ\"");
+            Assert.DoesNotContain(Server.Customers, c => (string)c["phone"] == "+79261234567");
         }
 
         [Fact]
